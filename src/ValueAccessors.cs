@@ -1,0 +1,587 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+public partial class ValueAccessors
+{
+	/// <summary>
+	/// The shift amount is on top of the stack, so it is popped first. Only the shifted value's
+	/// type picks the width. Any other type code, including Empty from AccessorBase, throws.
+	/// </summary>
+	private void Execute()
+	{
+		StackValue shift = this.stack.PopLast();
+		StackValue value = this.stack.PopLast();
+		TypeCode typeCode = value.GetTypeCode();
+		if (typeCode == TypeCode.Int32)
+		{
+			this.stack.Append(Int32Value.ShiftLeft(value, shift));
+			return;
+		}
+		if (typeCode == TypeCode.Int64)
+		{
+			this.stack.Append(Int64Value.ShiftLeft(value, shift));
+			return;
+		}
+		throw new InvalidOperationException();
+	}
+
+	private static class PointerBoxing
+	{
+		public static unsafe void* UnboxPointer(object value)
+		{
+			return Pointer.Unbox(value);
+		}
+
+		public static unsafe object BoxPointer(void* value)
+		{
+			Type typeFromHandle = typeof(void*);
+			return Pointer.Box(value, typeFromHandle);
+		}
+	}
+
+	private sealed class SignatureReader
+	{
+		public byte ReadByte()
+		{
+			byte[] array = this.data;
+			int num = this.offset;
+			this.offset = num + 1;
+			return array[num];
+		}
+
+		/// <summary>
+		/// Decodes an ECMA-335 compressed unsigned integer. The top bits of the first byte choose a
+		/// length of 1, 2 or 4 bytes. If the data ends early, the read throws
+		/// IndexOutOfRangeException.
+		/// </summary>
+		public uint ReadCompressedUInt()
+		{
+			byte first = this.data[this.offset];
+			uint result;
+			if ((first & 0x80) == 0)
+			{
+				result = (uint)(this.data[this.offset] & 0x7F);
+				this.offset++;
+			}
+			else if ((first & 0x40) == 0)
+			{
+				// Two-byte form takes 14 bits, big-endian: 0x80 0x80 gives 128.
+				result = (uint)(((this.data[this.offset] & 0x3F) << 8) + this.data[this.offset + 1]);
+				this.offset += 2;
+			}
+			else
+			{
+				// Four-byte form takes 29 bits: 0xC0 0x00 0x40 0x00 gives 0x4000.
+				result = (uint)(((this.data[this.offset] & 0x1F) << 24) + (this.data[this.offset + 1] << 16) + (this.data[this.offset + 2] << 8) + this.data[this.offset + 3]);
+				this.offset += 4;
+			}
+			return result;
+		}
+
+		private int offset;
+
+		private byte[] data;
+
+		internal enum ElementType
+		{
+			Int64 = 10,
+			NativeUInt = 25,
+			Void = 1,
+			UnsignedByte = 5,
+			FunctionPointer = 27,
+			Reserved23 = 23,
+			NativeInt = 24,
+			Array = 20,
+			Sentinel = 65,
+			SzArray = 29,
+			TypedByRef = 22,
+			String = 14,
+			UInt64 = 11,
+			End = 0,
+			Int16 = 6,
+			Reserved26 = 26,
+			ByRef = 16,
+			TypeVar = 19,
+			Object = 28,
+			SignedByte = 4,
+			UInt32 = 9,
+			Int32 = 8,
+			Boolean = 2,
+			MethodVar = 30,
+			Char = 3,
+			Class = 18,
+			Float32 = 12,
+			CustomModReq = 31,
+			ValueType = 17,
+			GenericInst = 21,
+			Pointer = 15,
+			CustomModOpt = 32,
+			Float64 = 13,
+			UInt16 = 7,
+			Pinned = 69
+		}
+	}
+
+	private sealed class MethodSignature
+	{
+		/// <summary>
+		/// The low nibble of the first byte is the signature kind. Bit 0x10 marks a generic method,
+		/// whose generic parameter count comes before the parameter count, so the two reads must
+		/// stay in this order.
+		/// </summary>
+		public void Parse(byte[] data, Module module)
+		{
+			SignatureReader reader = new SignatureReader(data);
+			this.elementKind = (ElementKind)reader.ReadByte();
+			if (((uint)this.elementKind & 0x10U) != 0U)
+			{
+				this.argumentCount = reader.ReadCompressedUInt();
+			}
+			switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+			{
+			case ElementKind.Default:
+			case ElementKind.C:
+			case ElementKind.StdCall:
+			case ElementKind.ThisCall:
+			case ElementKind.FastCall:
+			case ElementKind.VarArg:
+			case ElementKind.Property:
+			case ElementKind.Unmanaged:
+			case ElementKind.NativeVarArg:
+			{
+				uint count = reader.ReadCompressedUInt();
+				this.returnType = reader.ReadType(module);
+				this.parameterTypes = new Type[(int)count];
+				for (int i = 0; (long)i < (long)((ulong)count); i++)
+				{
+					this.parameterTypes[i] = reader.ReadType(module);
+				}
+				return;
+			}
+			// A field signature holds only the field type, which is kept as the return type. The
+			// parameter types stay unset.
+			case ElementKind.Field:
+				this.returnType = reader.ReadType(module);
+				return;
+			// These kinds have a count and types but no return type.
+			case ElementKind.LocalSig:
+			case ElementKind.GenericInst:
+			{
+				uint count = reader.ReadCompressedUInt();
+				this.parameterTypes = new Type[(int)count];
+				for (int i = 0; (long)i < (long)((ulong)count); i++)
+				{
+					this.parameterTypes[i] = reader.ReadType(module);
+				}
+				return;
+			}
+			// Any kind not listed is rejected rather than parsed.
+			default:
+				throw new COMException(null, unchecked((int)0x80131239));
+			}
+		}
+
+		public Type ReturnType
+		{
+			get
+			{
+				return this.returnType;
+			}
+		}
+
+		/// <summary>
+		/// A property signature is parsed like a method but is not reported as simple.
+		/// </summary>
+		public bool IsSimple
+		{
+			get
+			{
+				switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+				{
+				case ElementKind.Default:
+				case ElementKind.C:
+				case ElementKind.StdCall:
+				case ElementKind.ThisCall:
+				case ElementKind.FastCall:
+				case ElementKind.VarArg:
+				case ElementKind.Unmanaged:
+				case ElementKind.NativeVarArg:
+					return true;
+				default:
+					return false;
+				}
+			}
+		}
+
+		public CallingConvention Convention
+		{
+			get
+			{
+				switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+				{
+				case ElementKind.C:
+					return CallingConvention.Cdecl;
+				case ElementKind.StdCall:
+					return CallingConvention.StdCall;
+				case ElementKind.ThisCall:
+					return CallingConvention.ThisCall;
+				case ElementKind.FastCall:
+					return CallingConvention.FastCall;
+				// The default calling convention and all non-native kinds map to Winapi.
+				default:
+					return CallingConvention.Winapi;
+				}
+			}
+		}
+
+		public Type[] GetParameterTypes()
+		{
+			return this.parameterTypes;
+		}
+
+		private uint argumentCount;
+
+		private Type returnType;
+
+		private Type[] parameterTypes;
+
+		private ElementKind elementKind;
+	}
+
+	private sealed class ArgumentBuffer : IDisposable
+	{
+		/// <summary>
+		/// Handles are cleared after freeing so a second Dispose frees nothing twice.
+		/// </summary>
+		public void Dispose()
+		{
+			foreach (GCHandle handle in this.handles)
+			{
+				handle.Free();
+			}
+			this.handles.Clear();
+		}
+
+		/// <summary>
+		/// The returned address stays fixed only until Dispose. Objects that cannot be pinned make
+		/// GCHandle.Alloc throw before anything is recorded.
+		/// </summary>
+		public IntPtr Pin(object value)
+		{
+			GCHandle gchandle = GCHandle.Alloc(value, GCHandleType.Pinned);
+			this.handles.Add(gchandle);
+			return gchandle.AddrOfPinnedObject();
+		}
+
+		private List<GCHandle> handles;
+	}
+
+	private abstract class StackValue
+	{
+		public abstract object GetRawValue();
+
+		public abstract void SetRawValue(object value);
+
+		public abstract StackValue Copy();
+
+		/// <summary>
+		/// A null raw value gives null, not an empty string.
+		/// </summary>
+		public override string ToString()
+		{
+			object value = this.GetRawValue();
+			if (value == null)
+			{
+				return null;
+			}
+			return Convert.ToString(value);
+		}
+
+		public virtual double AsDouble()
+		{
+			return Convert.ToDouble(this.GetRawValue());
+		}
+
+		public virtual AccessorBase AsPrimitive()
+		{
+			throw new InvalidOperationException();
+		}
+
+		public virtual sbyte AsSByte()
+		{
+			return Convert.ToSByte(this.GetRawValue());
+		}
+
+		public virtual bool IsNull()
+		{
+			return false;
+		}
+
+		public virtual StackValue Resolve()
+		{
+			return this;
+		}
+
+		/// <summary>
+		/// The base conversions go through Convert, which throws on out-of-range values. The
+		/// Int32Value overrides truncate instead.
+		/// </summary>
+		public virtual long AsInt64()
+		{
+			return Convert.ToInt64(this.GetRawValue());
+		}
+
+		public virtual TypeCode GetTypeCode()
+		{
+			throw new InvalidOperationException();
+		}
+
+		public virtual object ConvertTo(Type type, bool checkOverflow)
+		{
+			throw new InvalidOperationException();
+		}
+
+		public virtual bool AsBoolean()
+		{
+			return Convert.ToBoolean(this.GetRawValue());
+		}
+
+		public virtual unsafe void* AsPointer()
+		{
+			throw new InvalidOperationException();
+		}
+
+		public virtual uint AsUInt32()
+		{
+			return Convert.ToUInt32(this.GetRawValue());
+		}
+
+		/// <summary>
+		/// Only an exact boxed IntPtr is accepted, and null throws.
+		/// </summary>
+		public virtual IntPtr AsIntPtr()
+		{
+			object value = this.GetRawValue();
+			Type type = (value == null) ? null : value.GetType();
+			if (type == typeof(IntPtr))
+			{
+				return (IntPtr)value;
+			}
+			throw new InvalidOperationException();
+		}
+
+		public virtual char AsChar()
+		{
+			return Convert.ToChar(this.GetRawValue());
+		}
+
+		public virtual Type GetValueType()
+		{
+			throw new InvalidOperationException();
+		}
+
+		public virtual void SetFieldValue(FieldInfo field, object value)
+		{
+			object target = this.GetRawValue();
+			field.SetValue(target, value);
+		}
+
+		public virtual int AsInt32()
+		{
+			return Convert.ToInt32(this.GetRawValue());
+		}
+
+		public virtual short AsInt16()
+		{
+			return Convert.ToInt16(this.GetRawValue());
+		}
+
+		public virtual float AsSingle()
+		{
+			return Convert.ToSingle(this.GetRawValue());
+		}
+
+		public virtual byte AsByte()
+		{
+			return Convert.ToByte(this.GetRawValue());
+		}
+
+		public virtual ushort AsUInt16()
+		{
+			return Convert.ToUInt16(this.GetRawValue());
+		}
+
+		public virtual ulong AsUInt64()
+		{
+			return Convert.ToUInt64(this.GetRawValue());
+		}
+	}
+
+	private abstract class AccessorBase : StackValue
+	{
+		public override TypeCode GetTypeCode()
+		{
+			return TypeCode.Empty;
+		}
+
+		protected AccessorBase()
+		{
+		}
+
+		public override AccessorBase AsPrimitive()
+		{
+			return this;
+		}
+	}
+
+	private sealed partial class Int32Value : AccessorBase
+	{
+		private int value;
+
+		public static StackValue And(StackValue left, StackValue right)
+		{
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			return new Int32Value(lhs & rhs);
+		}
+
+		/// <summary>
+		/// The unsigned product is computed in uint and reinterpreted. With checkOverflow, 0x10000
+		/// * 0x10000 throws OverflowException.
+		/// </summary>
+		public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
+		{
+			if (isUnsigned)
+			{
+				uint ulhs = left.AsUInt32();
+				uint urhs = right.AsUInt32();
+				uint product = checkOverflow ? checked(ulhs * urhs) : (ulhs * urhs);
+				return new Int32Value((int)product);
+			}
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			int result = checkOverflow ? checked(lhs * rhs) : (lhs * rhs);
+			return new Int32Value(result);
+		}
+
+		public override double AsDouble()
+		{
+			return (double)this.value;
+		}
+
+		public override uint AsUInt32()
+		{
+			return (uint)this.value;
+		}
+
+		public override StackValue Copy()
+		{
+			return new Int32Value(this.value);
+		}
+
+		public override Type GetValueType()
+		{
+			return typeof(int);
+		}
+
+		public override long AsInt64()
+		{
+			return (long)this.value;
+		}
+
+		public override char AsChar()
+		{
+			return (char)this.value;
+		}
+
+		/// <summary>
+		/// Unchecked, so int.MinValue negates to itself.
+		/// </summary>
+		public static StackValue Negate(StackValue operand)
+		{
+			return new Int32Value(-operand.AsInt32());
+		}
+
+		/// <summary>
+		/// Truncates, so 70000 gives 4464.
+		/// </summary>
+		public override short AsInt16()
+		{
+			return (short)this.value;
+		}
+
+		/// <summary>
+		/// A zero divisor throws DivideByZeroException. Signed int.MinValue % -1 throws
+		/// OverflowException.
+		/// </summary>
+		public static StackValue Remainder(StackValue left, StackValue right, bool isUnsigned)
+		{
+			if (isUnsigned)
+			{
+				uint ulhs = left.AsUInt32();
+				uint urhs = right.AsUInt32();
+				return new Int32Value((int)(ulhs % urhs));
+			}
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			return new Int32Value(lhs % rhs);
+		}
+
+		public static StackValue BitwiseNot(StackValue operand)
+		{
+			int num = operand.AsInt32();
+			return new Int32Value(~num);
+		}
+
+		public static StackValue Or(StackValue left, StackValue right)
+		{
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			return new Int32Value(lhs | rhs);
+		}
+
+		public override ushort AsUInt16()
+		{
+			return (ushort)this.value;
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			return TypeCode.Int32;
+		}
+
+		/// <summary>
+		/// The count is masked to 0..31, so a shift of 33 acts as 1. The unsigned path shifts in
+		/// zeros: 0x80000000 becomes 0x40000000, not 0xC0000000.
+		/// </summary>
+		public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned)
+		{
+			if (isUnsigned)
+			{
+				uint ulhs = left.AsUInt32();
+				int shift = right.AsInt32();
+				return new Int32Value((int)(ulhs >> (shift & 31)));
+			}
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			return new Int32Value(lhs >> (rhs & 31));
+		}
+
+		public static StackValue Xor(StackValue left, StackValue right)
+		{
+			int lhs = left.AsInt32();
+			int rhs = right.AsInt32();
+			return new Int32Value(lhs ^ rhs);
+		}
+
+		/// <summary>
+		/// Zero-extends through uint, so -1 gives 0xFFFFFFFF.
+		/// </summary>
+		public override ulong AsUInt64()
+		{
+			return (ulong)((uint)this.value);
+		}
+	}
+}
