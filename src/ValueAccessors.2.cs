@@ -8,6 +8,18 @@ public partial class ValueAccessors
     /// </summary>
     private sealed partial class BooleanValue : StackValue
     {
+        // 动态值
+        private Boolean boolValue;
+
+        /// <summary>
+        /// 使用 <see cref="Boolean"/> 类型的值初始化 <see cref="BooleanValue"/> 类的新实例。
+        /// </summary>
+        /// <param name="value">用于初始化动态类型的值。</param>
+        public BooleanValue(Boolean value)
+        {
+            this.boolValue = value;
+        }
+
         /// <summary>
         /// 使用任意对象设置当前值。
         /// </summary>
@@ -31,7 +43,7 @@ public partial class ValueAccessors
         /// <summary>
         /// 将当前值作为对象返回。
         /// </summary>
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.boolValue;
         }
@@ -93,7 +105,7 @@ public partial class ValueAccessors
             return this.charValue;
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.charValue;
         }
@@ -151,7 +163,7 @@ public partial class ValueAccessors
             return this.byteValue;
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.byteValue;
         }
@@ -208,6 +220,15 @@ public partial class ValueAccessors
         private SByte sbyteValue;
 
         /// <summary>
+        /// 使用 <see cref="SByte"/> 类型的值初始化 <see cref="SByteLiteral"/> 类的新实例。
+        /// </summary>
+        /// <param name="value">用于初始化动态类型的值。</param>
+        public SByteLiteral(SByte value)
+        {
+            this.sbyteValue = value;
+        }
+
+        /// <summary>
         /// 将当前值提升为 32 位有符号整数。
         /// </summary>
         public override AccessorBase AsPrimitive()
@@ -260,7 +281,7 @@ public partial class ValueAccessors
             return (UInt16)this.sbyteValue;
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.sbyteValue;
         }
@@ -279,13 +300,22 @@ public partial class ValueAccessors
         // 动态值
         private UInt32 uintValue;
 
+        /// <summary>
+        /// 使用 <see cref="UInt32"/> 类型的值初始化 <see cref="UInt32Value"/> 类的新实例。
+        /// </summary>
+        /// <param name="value">用于初始化动态类型的值。</param>
+        public UInt32Value(UInt32 value)
+        {
+            this.uintValue = value;
+        }
+
         public override void SetRawValue(Object value)
         {
             // Negative values and values above UInt32.MaxValue throw OverflowException.
             this.uintValue = Convert.ToUInt32(value);
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.uintValue;
         }
@@ -378,7 +408,7 @@ public partial class ValueAccessors
             return typeof(UInt64);
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.ulongValue;
         }
@@ -454,7 +484,7 @@ public partial class ValueAccessors
             return TypeCode.Object;
         }
 
-        public override Object AsObject()
+        public override Object GetRawValue()
         {
             return this.objectValue;
         }
@@ -476,8 +506,8 @@ public partial class ValueAccessors
         /// <returns>相同引用返回 <c>64</c>；否则第二个值不为空返回 <c>32</c>，为空返回 <c>1</c>。</returns>
         public static StackValue Compare(StackValue left, StackValue right)
         {
-            Object leftValue = left.AsObject();
-            Object rightValue = right.AsObject();
+            Object leftValue = left.GetRawValue();
+            Object rightValue = right.GetRawValue();
             Int32 flags;
             // With Object operands this is reference equality, so two separately boxed equal
             // numbers do not count as equal. Two nulls give 64.
@@ -523,6 +553,32 @@ public partial class ValueAccessors
 
         // 装箱的指针对象
         private Object boxedValue;
+
+        /// <summary>
+        /// 使用装箱的指针和指针类型初始化 <see cref="ConversionOps"/> 类的新实例。
+        /// </summary>
+        /// <param name="value">装箱的指针，可以为空。</param>
+        /// <param name="pointerType">指针类型。</param>
+        public ConversionOps(Object value, Type pointerType)
+        {
+            this.pointerType = pointerType;
+            this.SetRawValue(value);
+        }
+
+        public override Object GetRawValue()
+        {
+            return this.boxedValue;
+        }
+
+        /// <summary>
+        /// Both fields must change together. boxedValue backs GetRawValue and Copy, and
+        /// innerValue backs every numeric conversion.
+        /// </summary>
+        public override void SetRawValue(Object value)
+        {
+            this.boxedValue = value;
+            this.innerValue = FromPointer(value);
+        }
 
         public override UInt32 AsUInt32()
         {

@@ -7,6 +7,26 @@ public partial class ValueAccessors
 {
 	private sealed partial class MethodAccessor : AccessorBase
 	{
+		private MethodBase methodBase;
+
+		public MethodAccessor(MethodBase method)
+		{
+			methodBase = method;
+		}
+
+		public override object GetRawValue()
+		{
+			return methodBase;
+		}
+
+		/// <summary>
+		/// A value that is not a MethodBase throws on the cast.
+		/// </summary>
+		public override void SetRawValue(object value)
+		{
+			methodBase = (MethodBase)value;
+		}
+
 		public override StackValue Copy()
 		{
 			return new MethodAccessor(methodBase);
@@ -26,11 +46,173 @@ public partial class ValueAccessors
 		}
 	}
 
+	private sealed class Int64Value : AccessorBase
+	{
+		private long longValue;
+
+		public override byte AsByte()
+		{
+			return (byte)longValue;
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			return TypeCode.Int64;
+		}
+
+		public override object GetRawValue()
+		{
+			return longValue;
+		}
+
+		public override int AsInt32()
+		{
+			return (int)longValue;
+		}
+
+		public override object ConvertTo(Type type, bool isUnsigned)
+		{
+			// With isUnsigned the bits are read as ulong first, so -1 becomes ulong.MaxValue and
+			// fails any checked narrowing below with OverflowException.
+			if (type == typeof(IntPtr))
+			{
+				return new IntPtr(isUnsigned ? checked((long)(ulong)longValue) : longValue);
+			}
+			if (type == typeof(UIntPtr))
+			{
+				return new UIntPtr(isUnsigned ? (ulong)longValue : checked((ulong)longValue));
+			}
+			switch (Type.GetTypeCode(type))
+			{
+			case TypeCode.SByte:
+				return isUnsigned ? checked((sbyte)(ulong)longValue) : checked((sbyte)longValue);
+			case TypeCode.Byte:
+				return isUnsigned ? checked((byte)(ulong)longValue) : checked((byte)longValue);
+			case TypeCode.Int16:
+				return isUnsigned ? checked((short)(ulong)longValue) : checked((short)longValue);
+			case TypeCode.UInt16:
+				return isUnsigned ? checked((ushort)(uint)longValue) : checked((ushort)longValue);
+			case TypeCode.Int32:
+				return isUnsigned ? checked((int)(ulong)longValue) : checked((int)longValue);
+			case TypeCode.UInt32:
+				return isUnsigned ? checked((uint)(ulong)longValue) : checked((uint)longValue);
+			case TypeCode.Int64:
+				return isUnsigned ? checked((long)(ulong)longValue) : longValue;
+			case TypeCode.UInt64:
+				return isUnsigned ? (ulong)longValue : checked((ulong)longValue);
+			case TypeCode.Double:
+				// Unsigned reading turns -1 into about 1.8e19 rather than -1.0.
+				return isUnsigned ? (double)(ulong)longValue : (double)longValue;
+			default:
+				// Types not listed, such as Single or Decimal, are rejected.
+				throw new ArgumentException();
+			}
+		}
+
+		public static StackValue ShiftLeft(StackValue left, StackValue right)
+		{
+			long value = left.AsInt64();
+			int count = right.AsInt32();
+			// Only the low six bits of the count are used, so a count of 65 shifts by 1 and -1
+			// shifts by 63.
+			return new Int64Value(value << (count & 63));
+		}
+
+		public override short AsInt16()
+		{
+			return (short)longValue;
+		}
+
+		public override IntPtr AsIntPtr()
+		{
+			long value;
+			// On a 32-bit process the value is truncated to int first, because the IntPtr(long)
+			// constructor throws when the value does not fit.
+			if (IntPtr.Size != 4)
+			{
+				value = longValue;
+			}
+			else
+			{
+				value = (int)longValue;
+			}
+			return new IntPtr(value);
+		}
+
+		public override double AsDouble()
+		{
+			return longValue;
+		}
+
+		public override float AsSingle()
+		{
+			// Precision can be lost: 16777217 becomes 16777216.
+			return longValue;
+		}
+
+		public override ulong AsUInt64()
+		{
+			return (ulong)longValue;
+		}
+
+		public override ushort AsUInt16()
+		{
+			return (ushort)longValue;
+		}
+
+		public override uint AsUInt32()
+		{
+			return (uint)longValue;
+		}
+
+		public override void SetRawValue(object value)
+		{
+			// Convert.ToInt64 rounds fractions to even (2.5 gives 2) and throws for values it
+			// cannot convert.
+			longValue = Convert.ToInt64(value);
+		}
+
+		public override long AsInt64()
+		{
+			return longValue;
+		}
+
+		public Int64Value(long value)
+		{
+			longValue = value;
+		}
+
+		public override StackValue Copy()
+		{
+			return new Int64Value(longValue);
+		}
+
+		public override sbyte AsSByte()
+		{
+			return (sbyte)longValue;
+		}
+
+		/// <summary>
+		/// On a 4-byte platform only the low 32 bits are kept, zero-extended, so 0x1_0000_0005
+		/// becomes 5.
+		/// </summary>
+		public override UIntPtr AsUIntPtr()
+		{
+			long value = System.UIntPtr.Size == 4 ? (uint)longValue : longValue;
+			return new System.UIntPtr((ulong)value);
+		}
+	}
+
 	private sealed partial class IntPtrAccessor : AccessorBase
 	{
 		private StackValue accessor;
 
 		private IntPtr address;
+
+		public IntPtrAccessor(IntPtr value)
+		{
+			SetRawValue(value);
+		}
 
 		public override uint AsUInt32()
 		{
@@ -160,6 +342,11 @@ public partial class ValueAccessors
 
 		private UIntPtr handle;
 
+		public UIntPtrAccessor(UIntPtr value)
+		{
+			SetRawValue(value);
+		}
+
 		public override object GetRawValue()
 		{
 			return handle;
@@ -278,6 +465,11 @@ public partial class ValueAccessors
 		private StackValue inner;
 
 		private Enum enumValue;
+
+		public EnumAccessor(Enum value)
+		{
+			SetRawValue(value);
+		}
 
 		public override long AsInt64()
 		{
@@ -430,6 +622,10 @@ public partial class ValueAccessors
 		{
 			return inner.AsUInt16();
 		}
+	}
+
+	private abstract class MemoryAccessorBase : AccessorBase
+	{
 	}
 
 	private sealed class PointerAccessor : MemoryAccessorBase
@@ -633,6 +829,13 @@ public partial class ValueAccessors
 
 		private byte flags;
 
+		public CallFrame(byte flags, int offset, int length)
+		{
+			this.flags = flags;
+			this.offset = offset;
+			this.length = length;
+		}
+
 		public int GetLength()
 		{
 			return length;
@@ -703,6 +906,12 @@ public partial class ValueAccessors
 
 		private FieldInfo field;
 
+		public FieldAccessor2(FieldInfo field, object target)
+		{
+			this.field = field;
+			this.target = target;
+		}
+
 		/// <summary>
 		/// The field is read on every call, so a cursor that is swapped into the field later is
 		/// still honoured.
@@ -724,6 +933,24 @@ public partial class ValueAccessors
 		public override void SetRawValue(object value)
 		{
 			((Cursor)field.GetValue(target)).Seek((int)value);
+		}
+	}
+
+	/// <summary>
+	/// Holds one position: Limit reads it and Seek sets it.
+	/// </summary>
+	private class Cursor
+	{
+		private int position;
+
+		public int Limit()
+		{
+			return position;
+		}
+
+		public void Seek(int value)
+		{
+			position = value;
 		}
 	}
 

@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 
 public partial class ValueAccessors
 {
+	private EvaluationStack stack = new EvaluationStack();
+
 	/// <summary>
 	/// The shift amount is on top of the stack, so it is popped first. Only the shifted value's
 	/// type picks the width. Any other type code, including Empty from AccessorBase, throws.
@@ -27,6 +29,22 @@ public partial class ValueAccessors
 		throw new InvalidOperationException();
 	}
 
+	/// <summary>
+	/// The evaluation stack: the value appended last is popped first.
+	/// </summary>
+	private sealed class EvaluationStack : Stack<StackValue>
+	{
+		public StackValue PopLast()
+		{
+			return this.Pop();
+		}
+
+		public void Append(StackValue value)
+		{
+			this.Push(value);
+		}
+	}
+
 	private static class PointerBoxing
 	{
 		public static unsafe void* UnboxPointer(object value)
@@ -43,6 +61,131 @@ public partial class ValueAccessors
 
 	private sealed class SignatureReader
 	{
+		public SignatureReader(byte[] data)
+		{
+			this.data = data;
+		}
+
+		/// <summary>
+		/// Reads one type of ECMA-335 II.23.2.12 and gives the type it names. Custom modifiers,
+		/// Pinned and Sentinel are read past. End and the reserved codes name no type and throw.
+		/// </summary>
+		public Type ReadType(Module module)
+		{
+			ElementType elementType = (ElementType)this.ReadByte();
+			switch (elementType)
+			{
+			case ElementType.Void:
+				return typeof(void);
+			case ElementType.Boolean:
+				return typeof(bool);
+			case ElementType.Char:
+				return typeof(char);
+			case ElementType.SignedByte:
+				return typeof(sbyte);
+			case ElementType.UnsignedByte:
+				return typeof(byte);
+			case ElementType.Int16:
+				return typeof(short);
+			case ElementType.UInt16:
+				return typeof(ushort);
+			case ElementType.Int32:
+				return typeof(int);
+			case ElementType.UInt32:
+				return typeof(uint);
+			case ElementType.Int64:
+				return typeof(long);
+			case ElementType.UInt64:
+				return typeof(ulong);
+			case ElementType.Float32:
+				return typeof(float);
+			case ElementType.Float64:
+				return typeof(double);
+			case ElementType.String:
+				return typeof(string);
+			case ElementType.Object:
+				return typeof(object);
+			case ElementType.TypedByRef:
+				return typeof(TypedReference);
+			case ElementType.NativeInt:
+				return typeof(IntPtr);
+			case ElementType.NativeUInt:
+				return typeof(UIntPtr);
+			case ElementType.Pointer:
+				return this.ReadType(module).MakePointerType();
+			case ElementType.ByRef:
+				return this.ReadType(module).MakeByRefType();
+			case ElementType.SzArray:
+				return this.ReadType(module).MakeArrayType();
+			case ElementType.Array:
+			{
+				Type element = this.ReadType(module);
+				int rank = (int)this.ReadCompressedUInt();
+				// The shape's sizes and then its lower bounds are each a count and that many
+				// compressed integers. The array type keeps only the rank, so both are read past;
+				// a signed lower bound takes as many bytes as the unsigned form.
+				for (int list = 0; list < 2; list++)
+				{
+					for (uint count = this.ReadCompressedUInt(); count > 0; count--)
+					{
+						this.ReadCompressedUInt();
+					}
+				}
+				return element.MakeArrayType(rank);
+			}
+			case ElementType.Class:
+			case ElementType.ValueType:
+			{
+				// A TypeDefOrRefOrSpec coded index (II.23.2.8): the low two bits pick the TypeDef,
+				// TypeRef or TypeSpec table and the rest is the row.
+				uint index = this.ReadCompressedUInt();
+				int table = new int[] { 0x02, 0x01, 0x1B }[index & 3];
+				return module.ResolveType((table << 24) | (int)(index >> 2));
+			}
+			case ElementType.GenericInst:
+			{
+				Type definition = this.ReadType(module);
+				Type[] arguments = new Type[(int)this.ReadCompressedUInt()];
+				for (int i = 0; i < arguments.Length; i++)
+				{
+					arguments[i] = this.ReadType(module);
+				}
+				return definition.MakeGenericType(arguments);
+			}
+			case ElementType.MethodVar:
+				return Type.MakeGenericMethodParameter((int)this.ReadCompressedUInt());
+			case ElementType.TypeVar:
+				// A type's generic parameter has no Type apart from that type, which the signature
+				// does not name.
+				throw new NotSupportedException();
+			case ElementType.FunctionPointer:
+			{
+				// The method signature that follows is read past. Reflection cannot build a
+				// function pointer type, and the program holds function pointers as IntPtr
+				// (MethodAccessor.AsIntPtr), so IntPtr stands for it.
+				if ((this.ReadByte() & 0x10) != 0)
+				{
+					this.ReadCompressedUInt();
+				}
+				uint count = this.ReadCompressedUInt();
+				for (uint i = 0; i <= count; i++)
+				{
+					this.ReadType(module);
+				}
+				return typeof(IntPtr);
+			}
+			case ElementType.CustomModReq:
+			case ElementType.CustomModOpt:
+				this.ReadCompressedUInt();
+				return this.ReadType(module);
+			case ElementType.Pinned:
+			case ElementType.Sentinel:
+				return this.ReadType(module);
+			default:
+				throw new COMException(null, unchecked((int)0x80131239));
+			}
+		}
+
 		public byte ReadByte()
 		{
 			byte[] array = this.data;
@@ -248,6 +391,26 @@ public partial class ValueAccessors
 		private Type[] parameterTypes;
 
 		private ElementKind elementKind;
+
+		/// <summary>
+		/// The signature kinds of ECMA-335 II.23.2, held in the low nibble of a signature's first
+		/// byte.
+		/// </summary>
+		internal enum ElementKind
+		{
+			Default = 0,
+			C = 1,
+			StdCall = 2,
+			ThisCall = 3,
+			FastCall = 4,
+			VarArg = 5,
+			Field = 6,
+			LocalSig = 7,
+			Property = 8,
+			Unmanaged = 9,
+			GenericInst = 10,
+			NativeVarArg = 11
+		}
 	}
 
 	private sealed class ArgumentBuffer : IDisposable
@@ -372,6 +535,20 @@ public partial class ValueAccessors
 			throw new InvalidOperationException();
 		}
 
+		/// <summary>
+		/// Only an exact boxed UIntPtr is accepted, and null throws.
+		/// </summary>
+		public virtual UIntPtr AsUIntPtr()
+		{
+			object value = this.GetRawValue();
+			Type type = (value == null) ? null : value.GetType();
+			if (type == typeof(UIntPtr))
+			{
+				return (UIntPtr)value;
+			}
+			throw new InvalidOperationException();
+		}
+
 		public virtual char AsChar()
 		{
 			return Convert.ToChar(this.GetRawValue());
@@ -439,6 +616,35 @@ public partial class ValueAccessors
 	private sealed partial class Int32Value : AccessorBase
 	{
 		private int value;
+
+		public Int32Value(int value)
+		{
+			this.value = value;
+		}
+
+		public override object GetRawValue()
+		{
+			return this.value;
+		}
+
+		/// <summary>
+		/// Convert.ToInt32 rounds fractions to even (2.5 gives 2) and throws for values it cannot
+		/// convert.
+		/// </summary>
+		public override void SetRawValue(object value)
+		{
+			this.value = Convert.ToInt32(value);
+		}
+
+		/// <summary>
+		/// Like ShiftRight, the count is masked to 0..31, so a shift of 33 acts as 1.
+		/// </summary>
+		public static StackValue ShiftLeft(StackValue value, StackValue shift)
+		{
+			int lhs = value.AsInt32();
+			int rhs = shift.AsInt32();
+			return new Int32Value(lhs << (rhs & 31));
+		}
 
 		public static StackValue And(StackValue left, StackValue right)
 		{
