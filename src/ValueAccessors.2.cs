@@ -47,6 +47,15 @@ public partial class ValueAccessors
         {
             return this.boolValue;
         }
+
+        /// <summary>
+        /// 将当前值提升为 32 位有符号整数。
+        /// </summary>
+        public override AccessorBase AsPrimitive()
+        {
+            // True maps to 1 and false to 0.
+            return new Int32Value(this.AsInt32());
+        }
     }
 
     /// <summary>
@@ -588,6 +597,16 @@ public partial class ValueAccessors
         public override Int64 AsInt64()
         {
             return this.innerValue.AsInt64();
+        }
+
+        public override UInt64 AsUInt64()
+        {
+            return this.innerValue.AsUInt64();
+        }
+
+        public override Int32 AsInt32()
+        {
+            return this.innerValue.AsInt32();
         }
 
         public override Double AsDouble()

@@ -759,6 +759,48 @@ public partial class ValueAccessors
 		}
 
 		/// <summary>
+		/// Written as Int64Value.ConvertTo is, at 32 bits. With isUnsigned the bits are read as
+		/// uint first, so -1 becomes uint.MaxValue and fails any checked narrowing below with
+		/// OverflowException.
+		/// </summary>
+		public override object ConvertTo(Type type, bool isUnsigned)
+		{
+			if (type == typeof(IntPtr))
+			{
+				return new IntPtr(isUnsigned ? checked((int)(uint)this.value) : this.value);
+			}
+			if (type == typeof(UIntPtr))
+			{
+				return new UIntPtr(isUnsigned ? (uint)this.value : checked((uint)this.value));
+			}
+			switch (Type.GetTypeCode(type))
+			{
+			case TypeCode.SByte:
+				return isUnsigned ? checked((sbyte)(uint)this.value) : checked((sbyte)this.value);
+			case TypeCode.Byte:
+				return isUnsigned ? checked((byte)(uint)this.value) : checked((byte)this.value);
+			case TypeCode.Int16:
+				return isUnsigned ? checked((short)(uint)this.value) : checked((short)this.value);
+			case TypeCode.UInt16:
+				return isUnsigned ? checked((ushort)(uint)this.value) : checked((ushort)this.value);
+			case TypeCode.Int32:
+				return isUnsigned ? checked((int)(uint)this.value) : this.value;
+			case TypeCode.UInt32:
+				return isUnsigned ? (uint)this.value : checked((uint)this.value);
+			case TypeCode.Int64:
+				return isUnsigned ? (long)(uint)this.value : (long)this.value;
+			case TypeCode.UInt64:
+				return isUnsigned ? (ulong)(uint)this.value : checked((ulong)this.value);
+			case TypeCode.Double:
+				// Unsigned reading turns -1 into about 4.3e9 rather than -1.0.
+				return isUnsigned ? (double)(uint)this.value : (double)this.value;
+			default:
+				// Types not listed, such as Single or Decimal, are rejected.
+				throw new ArgumentException();
+			}
+		}
+
+		/// <summary>
 		/// The count is masked to 0..31, so a shift of 33 acts as 1. The unsigned path shifts in
 		/// zeros: 0x80000000 becomes 0x40000000, not 0xC0000000.
 		/// </summary>
