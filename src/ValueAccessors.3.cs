@@ -852,13 +852,19 @@ public partial class ValueAccessors
 		}
 	}
 
-	private sealed class Fragment
+	private sealed class Fragment : IComparable<Fragment>
 	{
-		private List<CallFrame> entries;
+		private List<CallFrame> entries = new List<CallFrame>();
 
 		private int minimum;
 
 		private int maximum;
+
+		public Fragment(int minimum, int maximum)
+		{
+			this.minimum = minimum;
+			this.maximum = maximum;
+		}
 
 		/// <summary>
 		/// Fragments sort by maximum ascending, then by minimum descending. With equal maximum 10,
@@ -956,9 +962,9 @@ public partial class ValueAccessors
 
 	private sealed partial class EntryCursor : Cursor
 	{
-		private Stack<int> indexStack;
+		private Stack<int> indexStack = new Stack<int>();
 
-		private List<Fragment> entries;
+		private List<Fragment> entries = new List<Fragment>();
 
 		public int GetStackCount()
 		{

@@ -438,7 +438,7 @@ public partial class ValueAccessors
 			return gchandle.AddrOfPinnedObject();
 		}
 
-		private List<GCHandle> handles;
+		private List<GCHandle> handles = new List<GCHandle>();
 	}
 
 	private abstract class StackValue
