@@ -144,13 +144,14 @@ public partial class ValueAccessors
 		}
 
 		[Fact]
-		public void ReadsCompressedIntegersOfEachLength()
+		public void ReadsCompressedIntegersOfEachLengthAndNotPastTheEnd()
 		{
 			SignatureReader reader = new SignatureReader(new byte[] { 0x03, 0x80, 0x80, 0xC0, 0x00, 0x40, 0x00, 0xBF, 0xFF });
 			Assert.Equal(3U, reader.ReadCompressedUInt());
 			Assert.Equal(128U, reader.ReadCompressedUInt());
 			Assert.Equal(0x4000U, reader.ReadCompressedUInt());
 			Assert.Equal(0x3FFFU, reader.ReadCompressedUInt());
+			Assert.Throws<IndexOutOfRangeException>(() => new SignatureReader(new byte[] { 0xC0, 0x00 }).ReadCompressedUInt());
 		}
 	}
 }
