@@ -615,6 +615,14 @@ public partial class ValueAccessors
         }
 
         /// <summary>
+        /// A zero address reads as false and any other address reads as true.
+        /// </summary>
+        public override Boolean AsBoolean()
+        {
+            return this.innerValue.AsBoolean();
+        }
+
+        /// <summary>
         /// 比较两个动态实例的大小。
         /// </summary>
         /// <param name="left">第一个动态实例。</param>

@@ -35,6 +35,9 @@ public partial class ValueAccessors
 			Assert.Equal(4294971392.0, pointer.AsDouble());
 			Assert.Equal(4294971392f, pointer.AsSingle());
 			Assert.Equal(0L, new ConversionOps(null, typeof(int*)).AsInt64());
+			Assert.True(pointer.AsBoolean());
+			Assert.False(ConversionOps.Difference(At(0x10), At(0x10), false, false).AsBoolean());
+			Assert.False(new ConversionOps(null, typeof(int*)).AsBoolean());
 			Assert.Equal(TypeCode.UInt64, pointer.GetTypeCode());
 			Assert.Equal(0x100001000L, (long)Pointer.Unbox(pointer.Copy().GetRawValue()));
 		}
