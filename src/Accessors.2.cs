@@ -381,11 +381,12 @@ public partial class Accessors
 		}
 
 		/// <summary>
-		/// True whenever a pointer object is held, whatever address it holds.
+		/// A zero address, from a null pointer object or a boxed zero pointer, is false; any other
+		/// address is true.
 		/// </summary>
 		public override bool ToBoolean()
 		{
-			return this.pointerObject != null;
+			return this.innerBox.ToBoolean();
 		}
 
 		public override ushort ToUInt16()

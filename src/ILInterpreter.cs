@@ -530,12 +530,12 @@ public partial class ILInterpreter
         }
 
         /// <summary>
-        /// True whenever a boxed object is held, whatever address it carries; only a null box gives
-        /// false.
+        /// A zero address, from a null box or a boxed zero pointer, gives false; any other address
+        /// gives true.
         /// </summary>
         public override bool ToBoolean()
         {
-            return value != null;
+            return accessor.ToBoolean();
         }
 
         public override object ConvertTo(Type targetType, bool flag)
@@ -719,9 +719,9 @@ public partial class ILInterpreter
 
         public override void SetObject(object i)
         {
-            // value and accessor must be set together. Numeric reads go through accessor, while
-            // GetBoxedValue, ToBoolean and ToPointer use value, so both have to describe the same
-            // address.
+            // value and accessor must be set together. Numeric reads and ToBoolean go through
+            // accessor, while GetBoxedValue and ToPointer use value, so both have to describe the
+            // same address.
             value = i;
             accessor = CreateFromPointer(i);
         }

@@ -14,8 +14,8 @@ public partial class MethodBodyDecoder
         private const int CompareGreater = 64;
 
         /// <summary>
-        /// Both fields must change together. boxedValue backs HasValue and ToPointer2, and
-        /// innerValue backs every numeric conversion.
+        /// Both fields must change together. boxedValue backs ToPointer2, and innerValue backs
+        /// HasValue and every numeric conversion.
         /// </summary>
         public override void SetValue(object value)
         {
@@ -44,11 +44,11 @@ public partial class MethodBodyDecoder
         }
 
         /// <summary>
-        /// A null pointer box reports no value, even though innerValue then holds address zero.
+        /// A zero address, from a null box or a boxed zero pointer, reports no value.
         /// </summary>
         public override bool HasValue()
         {
-            return boxedValue != null;
+            return innerValue.HasValue();
         }
 
         public override int ToInt322()
