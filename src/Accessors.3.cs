@@ -16,8 +16,8 @@ public partial class Accessors
 			{
 				return new UIntPtr(checked((ulong)floatValue));
 			}
-			// Only the type codes listed below are handled; any other target, including Int64,
-			// Single and Double, falls through to ArgumentException.
+			// Only the type codes listed below are handled; any other target, including Single
+			// and Double, falls through to ArgumentException.
 			switch (Type.GetTypeCode(type))
 			{
 				case TypeCode.SByte:
@@ -42,6 +42,8 @@ public partial class Accessors
 					return checked((int)floatValue);
 				case TypeCode.UInt32:
 					return checked((uint)floatValue);
+				case TypeCode.Int64:
+					return checked((long)floatValue);
 				case TypeCode.UInt64:
 					return checked((ulong)floatValue);
 			}

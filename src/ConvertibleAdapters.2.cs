@@ -50,10 +50,12 @@ public partial class ConvertibleAdapters
 				return checked((int)this.singleValue);
 			case TypeCode.UInt32:
 				return checked((uint)this.singleValue);
+			case TypeCode.Int64:
+				return checked((long)this.singleValue);
 			case TypeCode.UInt64:
 				return checked((ulong)this.singleValue);
 			default:
-				// Int64, Single, Double, Boolean, Char and every other code not listed end here.
+				// Single, Double, Boolean, Char and every other code not listed end here.
 				throw new ArgumentException();
 			}
 		}
