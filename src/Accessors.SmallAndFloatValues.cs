@@ -50,7 +50,7 @@ public partial class Accessors
 			throw new ArgumentException();
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			SingleValue _ = this;
 			// Unchecked float-to-integer conversion does not throw; NaN or an out-of-range value
@@ -155,7 +155,7 @@ public partial class Accessors
 			return floatValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			SingleValue _ = this;
 			return (int)_.floatValue;
@@ -299,7 +299,7 @@ public partial class Accessors
 			return typeof(double);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.doubleValue;
 		}
@@ -343,7 +343,7 @@ public partial class Accessors
 			return new DoubleValue(x - y);
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)this.doubleValue;
 		}
@@ -419,7 +419,7 @@ public partial class Accessors
 			return (ushort)_;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return shortValue;
 		}
@@ -430,7 +430,7 @@ public partial class Accessors
 		public override AccessorBase ToObjectValue()
 		{
 			Int16Value _ = this;
-			int num = _.ToInt322();
+			int num = _.ToInt32();
 			return new Int32Value(num);
 		}
 
@@ -493,7 +493,7 @@ public partial class Accessors
 			return _.ushortValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			UInt16Value _ = this;
 			return _.ushortValue;
@@ -537,7 +537,7 @@ public partial class Accessors
 
 		public override AccessorBase ToObjectValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override short ToInt16()
@@ -560,7 +560,7 @@ public partial class Accessors
 
 		public override AccessorBase ToObjectValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override StackValue Copy()
@@ -573,7 +573,7 @@ public partial class Accessors
 			boolValue = Convert.ToBoolean(value);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			bool flag = boolValue;
 			if (!flag)
@@ -598,7 +598,7 @@ public partial class Accessors
 
 		public override AccessorBase ToObjectValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override void Assign(object value)
@@ -613,7 +613,7 @@ public partial class Accessors
 			return _;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return charValue;
 		}

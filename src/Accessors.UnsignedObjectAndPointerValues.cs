@@ -355,7 +355,7 @@ public partial class Accessors
 			return new MixedOperation(Pointer.Box(address.ToPointer(), pointerBox.GetNativeType()), pointerBox.GetNativeType());
 		}
 
-		public override unsafe void* ToPointer2()
+		public override unsafe void* ToPointer()
 		{
 			return Pointer.Unbox(this.pointerObject);
 		}

@@ -202,7 +202,7 @@ public partial class Accessors
         /// <summary>
         /// Goes through ToNativeInt, so the same 32-bit truncation applies to the pointer.
         /// </summary>
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             System.IntPtr pointer = ToNativeInt();
             return pointer.ToPointer();

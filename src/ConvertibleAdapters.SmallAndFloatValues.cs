@@ -178,7 +178,7 @@ public partial class ConvertibleAdapters
 			return Convert.ToBoolean(this.storedDouble);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.storedDouble;
 		}
@@ -272,7 +272,7 @@ public partial class ConvertibleAdapters
 			return new Int32Value(value);
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)this.storedDouble;
 		}
@@ -386,11 +386,11 @@ public partial class ConvertibleAdapters
 		/// </summary>
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt322();
+			int value = this.ToInt32();
 			return new Int32Value(value);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.storedInt16;
 		}
@@ -447,7 +447,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt322();
+			int value = this.ToInt32();
 			return new Int32Value(value);
 		}
 
@@ -491,7 +491,7 @@ public partial class ConvertibleAdapters
 			return new UInt16Value(this.storedUInt16);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.storedUInt16;
 		}
@@ -519,10 +519,10 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// True maps to 1 and false to 0.
 			return this.storedBoolean ? 1 : 0;
@@ -559,7 +559,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt322();
+			int value = this.ToInt32();
 			return new Int32Value(value);
 		}
 
@@ -598,7 +598,7 @@ public partial class ConvertibleAdapters
 			this.storedChar = Convert.ToChar(value);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.storedChar;
 		}
@@ -628,7 +628,7 @@ public partial class ConvertibleAdapters
 			return new ByteValue(this.storedByte);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.storedByte;
 		}
@@ -660,7 +660,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt322();
+			int value = this.ToInt32();
 			return new Int32Value(value);
 		}
 	}
@@ -686,7 +686,7 @@ public partial class ConvertibleAdapters
 			return (byte)this.sbyteValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.sbyteValue;
 		}

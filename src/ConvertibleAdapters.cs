@@ -34,8 +34,8 @@ public partial class ConvertibleAdapters
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				if (leftValue == rightValue)
 				{
 					result = CompareEqual;
@@ -64,7 +64,7 @@ public partial class ConvertibleAdapters
 			}
 			else
 			{
-				result = left.ToInt642() / right.ToInt642();
+				result = left.ToInt64() / right.ToInt64();
 			}
 			return new Int64Value(result);
 		}
@@ -81,7 +81,7 @@ public partial class ConvertibleAdapters
 
 		public static IValue BitwiseNot(IValue value)
 		{
-			return new Int64Value(~value.ToInt642());
+			return new Int64Value(~value.ToInt64());
 		}
 
 		public static IValue Remainder(IValue left, IValue right, bool isUnsigned)
@@ -91,13 +91,13 @@ public partial class ConvertibleAdapters
 				return new Int64Value((long)(left.ToUInt64() % right.ToUInt64()));
 			}
 			// A zero divisor throws, and so does long.MinValue % -1 (OverflowException).
-			return new Int64Value(left.ToInt642() % right.ToInt642());
+			return new Int64Value(left.ToInt64() % right.ToInt64());
 		}
 
 		/// <summary>
 		/// Goes through ToIntPtr, so on 32-bit the upper half is dropped.
 		/// </summary>
-		public override unsafe void* ToPointer2()
+		public override unsafe void* ToPointer()
 		{
 			IntPtr intPtr = ToIntPtr();
 			return intPtr.ToPointer();
@@ -105,7 +105,7 @@ public partial class ConvertibleAdapters
 
 		public static IValue Negate(IValue value)
 		{
-			return new Int64Value(-value.ToInt642());
+			return new Int64Value(-value.ToInt64());
 		}
 
 		public static IValue Subtract(IValue left, IValue right, bool checkOverflow, bool isUnsigned)
@@ -121,8 +121,8 @@ public partial class ConvertibleAdapters
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				result = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 			}
 			return new Int64Value(result);
@@ -130,7 +130,7 @@ public partial class ConvertibleAdapters
 
 		public static IValue And(IValue left, IValue right)
 		{
-			return new Int64Value(left.ToInt642() & right.ToInt642());
+			return new Int64Value(left.ToInt64() & right.ToInt64());
 		}
 
 		public override object GetBoxedValue()
@@ -138,7 +138,7 @@ public partial class ConvertibleAdapters
 			return longValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)longValue;
 		}
@@ -184,7 +184,7 @@ public partial class ConvertibleAdapters
 
 		public static IValue Or(IValue left, IValue right)
 		{
-			return new Int64Value(left.ToInt642() | right.ToInt642());
+			return new Int64Value(left.ToInt64() | right.ToInt64());
 		}
 
 		public override char ToChar()
@@ -194,8 +194,8 @@ public partial class ConvertibleAdapters
 
 		public static IValue ShiftLeft(IValue left, IValue right)
 		{
-			long value = left.ToInt642();
-			int count = right.ToInt322();
+			long value = left.ToInt64();
+			int count = right.ToInt32();
 			// Only the low six bits of the count are used, so a count of 65 shifts by 1 and -1
 			// shifts by 63.
 			return new Int64Value(value << (count & 63));
@@ -212,8 +212,8 @@ public partial class ConvertibleAdapters
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				result = checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue;
 			}
 			return new Int64Value(result);
@@ -273,7 +273,7 @@ public partial class ConvertibleAdapters
 			longValue = Convert.ToInt64(value);
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return longValue;
 		}
@@ -289,8 +289,8 @@ public partial class ConvertibleAdapters
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				result = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
 			}
 			return new Int64Value(result);
@@ -368,7 +368,7 @@ public partial class ConvertibleAdapters
 			return new SingleValue(-value.ToSingle());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)singleValue;
 		}
@@ -383,7 +383,7 @@ public partial class ConvertibleAdapters
 			return new SingleValue(leftValue / rightValue);
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)singleValue;
 		}

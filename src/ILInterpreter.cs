@@ -10,7 +10,7 @@ public partial class ILInterpreter
         /// </summary>
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override void SetObject(object i)
@@ -32,7 +32,7 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override uint ToUInt32()
@@ -68,7 +68,7 @@ public partial class ILInterpreter
             return value;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return value;
         }
@@ -105,7 +105,7 @@ public partial class ILInterpreter
             value = Convert.ToBoolean(i);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // true maps to 1 and false to 0, and AsBase widens that value.
             return value ? 1 : 0;
@@ -113,7 +113,7 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override object GetBoxedValue()
@@ -147,7 +147,7 @@ public partial class ILInterpreter
             value = Convert.ToChar(i);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return value;
         }
@@ -159,7 +159,7 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         /// <summary>
@@ -212,10 +212,10 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return value;
         }
@@ -294,7 +294,7 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override byte ToByte()
@@ -302,7 +302,7 @@ public partial class ILInterpreter
             return (byte)value;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return value;
         }
@@ -319,7 +319,7 @@ public partial class ILInterpreter
 
         public override TypedValue AsBase()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override sbyte ToSByte()
@@ -366,7 +366,7 @@ public partial class ILInterpreter
         /// The cast keeps the bits, so values above int.MaxValue turn negative (4294967295 becomes
         /// -1), and AsBase passes that on.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)value;
         }
@@ -384,7 +384,7 @@ public partial class ILInterpreter
         /// <summary>
         /// Only the low 32 bits are kept.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)value;
         }
@@ -393,7 +393,7 @@ public partial class ILInterpreter
         /// Values above long.MaxValue turn negative here, and AsBase carries that into the
         /// Int64Value.
         /// </summary>
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)value;
         }
@@ -444,7 +444,7 @@ public partial class ILInterpreter
         /// </summary>
         public override TypedValue AsBase()
         {
-            return new Int64Value(ToInt642());
+            return new Int64Value(ToInt64());
         }
 
         public override sbyte ToSByte()
@@ -524,9 +524,9 @@ public partial class ILInterpreter
             return accessor.AsNativeInt();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return accessor.ToInt642();
+            return accessor.ToInt64();
         }
 
         /// <summary>
@@ -577,8 +577,8 @@ public partial class ILInterpreter
                 }
                 else
                 {
-                    int ai = a.ToInt322();
-                    int bi = b.ToInt322();
+                    int ai = a.ToInt32();
+                    int bi = b.ToInt32();
                     if (ai == bi)
                         resp = 1;
                     else if (ai <= bi)
@@ -600,8 +600,8 @@ public partial class ILInterpreter
             }
             else
             {
-                long al = a.ToInt642();
-                long bl = b.ToInt642();
+                long al = a.ToInt64();
+                long bl = b.ToInt64();
                 if (al == bl)
                     resp = 1;
                 else if (al <= bl)
@@ -659,8 +659,8 @@ public partial class ILInterpreter
                 }
                 else
                 {
-                    int ai = a.ToInt322();
-                    int bi = b.ToInt322();
+                    int ai = a.ToInt32();
+                    int bi = b.ToInt32();
                     if (check_overflow)
                         difference = checked(ai - bi);
                     else
@@ -686,8 +686,8 @@ public partial class ILInterpreter
                 }
                 else
                 {
-                    long al = a.ToInt642();
-                    long bl = b.ToInt642();
+                    long al = a.ToInt64();
+                    long bl = b.ToInt64();
                     if (check_overflow)
                         difference = checked(al - bl);
                     else
@@ -712,9 +712,9 @@ public partial class ILInterpreter
             return Pointer.Unbox(value);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return accessor.ToInt322();
+            return accessor.ToInt32();
         }
 
         public override void SetObject(object i)

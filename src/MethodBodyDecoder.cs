@@ -14,7 +14,7 @@ public partial class MethodBodyDecoder
         private const int CompareGreater = 64;
 
         /// <summary>
-        /// Both fields must change together. boxedValue backs ToPointer2, and innerValue backs
+        /// Both fields must change together. boxedValue backs ToPointer, and innerValue backs
         /// HasValue and every numeric conversion.
         /// </summary>
         public override void SetValue(object value)
@@ -51,14 +51,14 @@ public partial class MethodBodyDecoder
             return innerValue.HasValue();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return innerValue.ToInt322();
+            return innerValue.ToInt32();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return innerValue.ToInt642();
+            return innerValue.ToInt64();
         }
 
         public override nuint ToNativeUInt()
@@ -91,7 +91,7 @@ public partial class MethodBodyDecoder
             return innerValue.ConvertTo(type, isChecked);
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return Pointer.Unbox(boxedValue);
         }
@@ -122,8 +122,8 @@ public partial class MethodBodyDecoder
                 }
                 else
                 {
-                    int first = left.ToInt322();
-                    int second = right.ToInt322();
+                    int first = left.ToInt32();
+                    int second = right.ToInt32();
                     value = checkOverflow ? checked(first - second) : unchecked(first - second);
                 }
 
@@ -142,8 +142,8 @@ public partial class MethodBodyDecoder
                 }
                 else
                 {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     value = checkOverflow ? checked(first - second) : unchecked(first - second);
                 }
 
@@ -174,8 +174,8 @@ public partial class MethodBodyDecoder
                 }
                 else
                 {
-                    int first = left.ToInt322();
-                    int second = right.ToInt322();
+                    int first = left.ToInt32();
+                    int second = right.ToInt32();
                     result = first == second ? CompareEqual : (first > second ? CompareGreater : CompareLess);
                 }
             }
@@ -187,8 +187,8 @@ public partial class MethodBodyDecoder
             }
             else
             {
-                long first = left.ToInt642();
-                long second = right.ToInt642();
+                long first = left.ToInt64();
+                long second = right.ToInt64();
                 result = first == second ? CompareEqual : (first > second ? CompareGreater : CompareLess);
             }
 
@@ -432,9 +432,9 @@ public partial class MethodBodyDecoder
             return result;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            int result = guarded.ToInt322();
+            int result = guarded.ToInt32();
             Thread.MemoryBarrier();
             return result;
         }
@@ -462,9 +462,9 @@ public partial class MethodBodyDecoder
             return result;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            long result = guarded.ToInt642();
+            long result = guarded.ToInt64();
             Thread.MemoryBarrier();
             return result;
         }
