@@ -472,7 +472,7 @@ public partial class ValueAccessors
     /// <summary>
     /// 封装 <see cref="Object"/> 类型的动态值。
     /// </summary>
-    private sealed class ExceptionWrapper : AccessorBase
+    private sealed class ObjectValue : AccessorBase
     {
         /// <summary>
         /// 实例值。
@@ -480,10 +480,10 @@ public partial class ValueAccessors
         private Object objectValue;
 
         /// <summary>
-        /// 使用 <see cref="Object"/> 类型的值初始化 <see cref="ExceptionWrapper"/> 类的新实例。
+        /// 使用 <see cref="Object"/> 类型的值初始化 <see cref="ObjectValue"/> 类的新实例。
         /// </summary>
         /// <param name="value">用于初始化动态类型的值。</param>
-        public ExceptionWrapper(Object value)
+        public ObjectValue(Object value)
         {
             this.objectValue = value;
         }
@@ -545,14 +545,14 @@ public partial class ValueAccessors
 
         public override StackValue Copy()
         {
-            return new ExceptionWrapper(this.objectValue);
+            return new ObjectValue(this.objectValue);
         }
     }
 
     /// <summary>
     /// 为指针类型实现值封装。
     /// </summary>
-    private sealed partial class ConversionOps : AccessorBase
+    private sealed partial class PointerValue : AccessorBase
     {
         // 指针类型
         private Type pointerType;
@@ -564,11 +564,11 @@ public partial class ValueAccessors
         private Object boxedValue;
 
         /// <summary>
-        /// 使用装箱的指针和指针类型初始化 <see cref="ConversionOps"/> 类的新实例。
+        /// 使用装箱的指针和指针类型初始化 <see cref="PointerValue"/> 类的新实例。
         /// </summary>
         /// <param name="value">装箱的指针，可以为空。</param>
         /// <param name="pointerType">指针类型。</param>
-        public ConversionOps(Object value, Type pointerType)
+        public PointerValue(Object value, Type pointerType)
         {
             this.pointerType = pointerType;
             this.SetRawValue(value);
@@ -631,17 +631,17 @@ public partial class ValueAccessors
         /// <returns>相等返回 <c>64</c>，小于返回 <c>32</c>，大于返回 <c>1</c>。</returns>
         public static StackValue CompareOrdered(StackValue left, StackValue right, Boolean isUnsigned)
         {
-            ConversionOps pointer;
-            // At least one operand must be a ConversionOps; when neither is, this cast throws
+            PointerValue pointer;
+            // At least one operand must be a PointerValue; when neither is, this cast throws
             // InvalidCastException. The width used below comes from this operand, not from the
             // other one.
-            if (left is ConversionOps)
+            if (left is PointerValue)
             {
-                pointer = (ConversionOps)left;
+                pointer = (PointerValue)left;
             }
             else
             {
-                pointer = (ConversionOps)right;
+                pointer = (PointerValue)right;
             }
 
             Int32 flags;
@@ -718,7 +718,7 @@ public partial class ValueAccessors
         public override StackValue Copy()
         {
             // The copy is rebuilt from the boxed pointer and its type rather than from innerValue.
-            return new ConversionOps(this.boxedValue, this.pointerType);
+            return new PointerValue(this.boxedValue, this.pointerType);
         }
 
         /// <summary>
@@ -750,16 +750,16 @@ public partial class ValueAccessors
         /// <returns>封装差值的指针实例。</returns>
         public static unsafe StackValue Difference(StackValue left, StackValue right, Boolean checkOverflow, Boolean isUnsigned)
         {
-            ConversionOps pointer;
-            // As in CompareOrdered, at least one operand must be a ConversionOps or the cast
+            PointerValue pointer;
+            // As in CompareOrdered, at least one operand must be a PointerValue or the cast
             // throws.
-            if (left is ConversionOps)
+            if (left is PointerValue)
             {
-                pointer = (ConversionOps)left;
+                pointer = (PointerValue)left;
             }
             else
             {
-                pointer = (ConversionOps)right;
+                pointer = (PointerValue)right;
             }
 
             IntPtr result;
@@ -838,7 +838,7 @@ public partial class ValueAccessors
             // The difference is reboxed with the pointer operand's type, so the result keeps that
             // operand's pointer type whatever the other operand was.
             Object boxed = Pointer.Box(result.ToPointer(), pointer.GetValueType());
-            return new ConversionOps(boxed, pointer.GetValueType());
+            return new PointerValue(boxed, pointer.GetValueType());
         }
 
         /// <summary>

@@ -133,41 +133,41 @@ public partial class ValueAccessors
 		[Fact]
 		public void ToStringOfNullIsNull()
 		{
-			Assert.Null(new ExceptionWrapper(null).ToString());
-			Assert.Equal("12", new ExceptionWrapper(12).ToString());
+			Assert.Null(new ObjectValue(null).ToString());
+			Assert.Equal("12", new ObjectValue(12).ToString());
 		}
 
 		[Fact]
 		public void NativeIntReadsTakeOnlyTheirExactBoxedType()
 		{
-			Assert.Equal(new IntPtr(5), new ExceptionWrapper(new IntPtr(5)).AsIntPtr());
-			Assert.Throws<InvalidOperationException>(() => new ExceptionWrapper(5L).AsIntPtr());
-			Assert.Throws<InvalidOperationException>(() => new ExceptionWrapper(new UIntPtr(5)).AsIntPtr());
-			Assert.Throws<InvalidOperationException>(() => new ExceptionWrapper(null).AsIntPtr());
-			Assert.Equal(new UIntPtr(5), new ExceptionWrapper(new UIntPtr(5)).AsUIntPtr());
-			Assert.Throws<InvalidOperationException>(() => new ExceptionWrapper(new IntPtr(5)).AsUIntPtr());
-			Assert.Throws<InvalidOperationException>(() => new ExceptionWrapper(null).AsUIntPtr());
+			Assert.Equal(new IntPtr(5), new ObjectValue(new IntPtr(5)).AsIntPtr());
+			Assert.Throws<InvalidOperationException>(() => new ObjectValue(5L).AsIntPtr());
+			Assert.Throws<InvalidOperationException>(() => new ObjectValue(new UIntPtr(5)).AsIntPtr());
+			Assert.Throws<InvalidOperationException>(() => new ObjectValue(null).AsIntPtr());
+			Assert.Equal(new UIntPtr(5), new ObjectValue(new UIntPtr(5)).AsUIntPtr());
+			Assert.Throws<InvalidOperationException>(() => new ObjectValue(new IntPtr(5)).AsUIntPtr());
+			Assert.Throws<InvalidOperationException>(() => new ObjectValue(null).AsUIntPtr());
 		}
 
 		[Fact]
 		public void SetsAFieldOfTheHeldObject()
 		{
 			Holder holder = new Holder();
-			new ExceptionWrapper(holder).SetFieldValue(typeof(Holder).GetField(nameof(Holder.Count)), 7);
+			new ObjectValue(holder).SetFieldValue(typeof(Holder).GetField(nameof(Holder.Count)), 7);
 			Assert.Equal(7, holder.Count);
 		}
 
 		[Fact]
 		public void DefaultReadsGoThroughConvert()
 		{
-			StackValue text = new ExceptionWrapper("42");
+			StackValue text = new ObjectValue("42");
 			Assert.Equal(42, text.AsInt32());
 			Assert.Equal(42L, text.AsInt64());
 			Assert.Equal(42.0, text.AsDouble());
 			Assert.Equal((byte)42, text.AsByte());
-			Assert.Throws<OverflowException>(() => new ExceptionWrapper(300).AsByte());
-			Assert.Throws<FormatException>(() => new ExceptionWrapper("x").AsInt16());
-			Assert.Throws<InvalidCastException>(() => new ExceptionWrapper(new object()).AsUInt64());
+			Assert.Throws<OverflowException>(() => new ObjectValue(300).AsByte());
+			Assert.Throws<FormatException>(() => new ObjectValue("x").AsInt16());
+			Assert.Throws<InvalidCastException>(() => new ObjectValue(new object()).AsUInt64());
 		}
 
 		[Fact]

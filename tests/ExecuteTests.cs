@@ -36,7 +36,7 @@ public partial class ValueAccessors
 		public void RejectsAnyOtherValue()
 		{
 			ValueAccessors interpreter = new ValueAccessors();
-			interpreter.stack.Append(new ExceptionWrapper("text"));
+			interpreter.stack.Append(new ObjectValue("text"));
 			interpreter.stack.Append(new Int32Value(1));
 			Assert.Throws<InvalidOperationException>(() => interpreter.Execute());
 		}

@@ -5,21 +5,21 @@ using Xunit;
 
 public partial class ValueAccessors
 {
-	public unsafe class ConversionOpsTests
+	public unsafe class PointerValueTests
 	{
-		private static ConversionOps At(long address)
+		private static PointerValue At(long address)
 		{
-			return new ConversionOps(Pointer.Box((void*)address, typeof(int*)), typeof(int*));
+			return new PointerValue(Pointer.Box((void*)address, typeof(int*)), typeof(int*));
 		}
 
 		private static object Compare(StackValue left, StackValue right, bool isUnsigned)
 		{
-			return ConversionOps.CompareOrdered(left, right, isUnsigned).GetRawValue();
+			return PointerValue.CompareOrdered(left, right, isUnsigned).GetRawValue();
 		}
 
 		private static long Difference(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
 		{
-			StackValue result = ConversionOps.Difference(left, right, checkOverflow, isUnsigned);
+			StackValue result = PointerValue.Difference(left, right, checkOverflow, isUnsigned);
 			Assert.Equal(typeof(int*), result.GetValueType());
 			return result.AsInt64();
 		}
@@ -34,10 +34,10 @@ public partial class ValueAccessors
 			Assert.Equal(0x100001000UL, pointer.AsUInt64());
 			Assert.Equal(4294971392.0, pointer.AsDouble());
 			Assert.Equal(4294971392f, pointer.AsSingle());
-			Assert.Equal(0L, new ConversionOps(null, typeof(int*)).AsInt64());
+			Assert.Equal(0L, new PointerValue(null, typeof(int*)).AsInt64());
 			Assert.True(pointer.AsBoolean());
-			Assert.False(ConversionOps.Difference(At(0x10), At(0x10), false, false).AsBoolean());
-			Assert.False(new ConversionOps(null, typeof(int*)).AsBoolean());
+			Assert.False(PointerValue.Difference(At(0x10), At(0x10), false, false).AsBoolean());
+			Assert.False(new PointerValue(null, typeof(int*)).AsBoolean());
 			Assert.Equal(TypeCode.UInt64, pointer.GetTypeCode());
 			Assert.Equal(0x100001000L, (long)Pointer.Unbox(pointer.Copy().GetRawValue()));
 		}
@@ -60,16 +60,16 @@ public partial class ValueAccessors
 			Assert.Equal(-8L, Difference(At(0x10), new Int64Value(0x18), false, false));
 			Assert.Equal(-8L, Difference(At(0x10), new Int64Value(0x18), true, false));
 			Assert.Equal(-8L, Difference(At(0x10), new Int64Value(0x18), false, true));
-			Assert.Throws<OverflowException>(() => ConversionOps.Difference(At(0x10), new Int64Value(0x18), true, true));
+			Assert.Throws<OverflowException>(() => PointerValue.Difference(At(0x10), new Int64Value(0x18), true, true));
 			Assert.Equal(8L, Difference(new Int64Value(0x18), At(0x10), true, true));
-			Assert.Throws<OverflowException>(() => ConversionOps.Difference(At(long.MinValue), new Int64Value(1), true, false));
+			Assert.Throws<OverflowException>(() => PointerValue.Difference(At(long.MinValue), new Int64Value(1), true, false));
 		}
 
 		[Fact]
 		public void NeedsAPointerOperand()
 		{
-			Assert.Throws<InvalidCastException>(() => ConversionOps.CompareOrdered(new Int64Value(1), new Int64Value(2), false));
-			Assert.Throws<InvalidCastException>(() => ConversionOps.Difference(new Int64Value(1), new Int64Value(2), false, false));
+			Assert.Throws<InvalidCastException>(() => PointerValue.CompareOrdered(new Int64Value(1), new Int64Value(2), false));
+			Assert.Throws<InvalidCastException>(() => PointerValue.Difference(new Int64Value(1), new Int64Value(2), false, false));
 		}
 	}
 

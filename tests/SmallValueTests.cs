@@ -87,24 +87,24 @@ public partial class ValueAccessors
 		}
 	}
 
-	public class ExceptionWrapperTests
+	public class ObjectValueTests
 	{
 		[Fact]
 		public void IsTrueWhenItHoldsAReference()
 		{
-			Assert.False(new ExceptionWrapper(null).AsBoolean());
-			Assert.True(new ExceptionWrapper(0).AsBoolean());
+			Assert.False(new ObjectValue(null).AsBoolean());
+			Assert.True(new ObjectValue(0).AsBoolean());
 		}
 
 		[Fact]
 		public void ComparesByReference()
 		{
 			object shared = new object();
-			Assert.Equal(64, ExceptionWrapper.Compare(new ExceptionWrapper(shared), new ExceptionWrapper(shared)).GetRawValue());
-			Assert.Equal(64, ExceptionWrapper.Compare(new ExceptionWrapper(null), new ExceptionWrapper(null)).GetRawValue());
-			Assert.Equal(32, ExceptionWrapper.Compare(new ExceptionWrapper(5), new ExceptionWrapper(5)).GetRawValue());
-			Assert.Equal(32, ExceptionWrapper.Compare(new ExceptionWrapper(null), new ExceptionWrapper(shared)).GetRawValue());
-			Assert.Equal(1, ExceptionWrapper.Compare(new ExceptionWrapper(shared), new ExceptionWrapper(null)).GetRawValue());
+			Assert.Equal(64, ObjectValue.Compare(new ObjectValue(shared), new ObjectValue(shared)).GetRawValue());
+			Assert.Equal(64, ObjectValue.Compare(new ObjectValue(null), new ObjectValue(null)).GetRawValue());
+			Assert.Equal(32, ObjectValue.Compare(new ObjectValue(5), new ObjectValue(5)).GetRawValue());
+			Assert.Equal(32, ObjectValue.Compare(new ObjectValue(null), new ObjectValue(shared)).GetRawValue());
+			Assert.Equal(1, ObjectValue.Compare(new ObjectValue(shared), new ObjectValue(null)).GetRawValue());
 		}
 	}
 }
