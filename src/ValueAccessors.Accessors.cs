@@ -282,9 +282,9 @@ public partial class ValueAccessors
 			return accessor.AsSingle();
 		}
 
-		public override object ConvertTo(Type type, bool flag)
+		public override object ConvertTo(Type type, bool isUnsigned)
 		{
-			return accessor.ConvertTo(type, flag);
+			return accessor.ConvertTo(type, isUnsigned);
 		}
 
 		public override long AsInt64()
@@ -414,9 +414,9 @@ public partial class ValueAccessors
 			return accessor.AsUInt32();
 		}
 
-		public override object ConvertTo(Type type, bool flag)
+		public override object ConvertTo(Type type, bool isUnsigned)
 		{
-			return accessor.ConvertTo(type, flag);
+			return accessor.ConvertTo(type, isUnsigned);
 		}
 
 		public override UIntPtr AsUIntPtr()
@@ -571,9 +571,9 @@ public partial class ValueAccessors
 			return inner.AsUInt64();
 		}
 
-		public override object ConvertTo(Type type, bool flag)
+		public override object ConvertTo(Type type, bool isUnsigned)
 		{
-			return inner.ConvertTo(type, flag);
+			return inner.ConvertTo(type, isUnsigned);
 		}
 
 		public override object GetRawValue()

@@ -501,7 +501,7 @@ public partial class ValueAccessors
 			throw new InvalidOperationException();
 		}
 
-		public virtual object ConvertTo(Type type, bool checkOverflow)
+		public virtual object ConvertTo(Type type, bool isUnsigned)
 		{
 			throw new InvalidOperationException();
 		}
