@@ -906,13 +906,13 @@ public partial class ValueAccessors
 		}
 	}
 
-	private sealed partial class FieldAccessor2 : MemoryAccessorBase
+	private sealed partial class CursorFieldAccessor : MemoryAccessorBase
 	{
 		private object target;
 
 		private FieldInfo field;
 
-		public FieldAccessor2(FieldInfo field, object target)
+		public CursorFieldAccessor(FieldInfo field, object target)
 		{
 			this.field = field;
 			this.target = target;
@@ -929,7 +929,7 @@ public partial class ValueAccessors
 
 		public override StackValue Copy()
 		{
-			return new FieldAccessor2(field, target);
+			return new CursorFieldAccessor(field, target);
 		}
 
 		/// <summary>

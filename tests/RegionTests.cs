@@ -88,7 +88,7 @@ public partial class ValueAccessors
 		{
 			Reader reader = new Reader();
 			FieldInfo field = typeof(Reader).GetField("cursor", BindingFlags.NonPublic | BindingFlags.Instance);
-			StackValue accessor = new FieldAccessor2(field, reader);
+			StackValue accessor = new CursorFieldAccessor(field, reader);
 			accessor.SetRawValue(7);
 			EntryCursor first = (EntryCursor)field.GetValue(reader);
 			Assert.Equal(7, first.Limit());
