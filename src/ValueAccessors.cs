@@ -277,22 +277,22 @@ public partial class ValueAccessors
 		public void Parse(byte[] data, Module module)
 		{
 			SignatureReader reader = new SignatureReader(data);
-			this.elementKind = (ElementKind)reader.ReadByte();
-			if (((uint)this.elementKind & 0x10U) != 0U)
+			this.signatureKind = (SignatureKind)reader.ReadByte();
+			if (((uint)this.signatureKind & 0x10U) != 0U)
 			{
-				this.argumentCount = reader.ReadCompressedUInt();
+				this.genericParameterCount = reader.ReadCompressedUInt();
 			}
-			switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+			switch ((SignatureKind)((uint)this.signatureKind & 0x0FU))
 			{
-			case ElementKind.Default:
-			case ElementKind.C:
-			case ElementKind.StdCall:
-			case ElementKind.ThisCall:
-			case ElementKind.FastCall:
-			case ElementKind.VarArg:
-			case ElementKind.Property:
-			case ElementKind.Unmanaged:
-			case ElementKind.NativeVarArg:
+			case SignatureKind.Default:
+			case SignatureKind.C:
+			case SignatureKind.StdCall:
+			case SignatureKind.ThisCall:
+			case SignatureKind.FastCall:
+			case SignatureKind.VarArg:
+			case SignatureKind.Property:
+			case SignatureKind.Unmanaged:
+			case SignatureKind.NativeVarArg:
 			{
 				uint count = reader.ReadCompressedUInt();
 				this.returnType = reader.ReadType(module);
@@ -305,12 +305,12 @@ public partial class ValueAccessors
 			}
 			// A field signature holds only the field type, which is kept as the return type. The
 			// parameter types stay unset.
-			case ElementKind.Field:
+			case SignatureKind.Field:
 				this.returnType = reader.ReadType(module);
 				return;
 			// These kinds have a count and types but no return type.
-			case ElementKind.LocalSig:
-			case ElementKind.GenericInst:
+			case SignatureKind.LocalSig:
+			case SignatureKind.GenericInst:
 			{
 				uint count = reader.ReadCompressedUInt();
 				this.parameterTypes = new Type[(int)count];
@@ -341,16 +341,16 @@ public partial class ValueAccessors
 		{
 			get
 			{
-				switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+				switch ((SignatureKind)((uint)this.signatureKind & 0x0FU))
 				{
-				case ElementKind.Default:
-				case ElementKind.C:
-				case ElementKind.StdCall:
-				case ElementKind.ThisCall:
-				case ElementKind.FastCall:
-				case ElementKind.VarArg:
-				case ElementKind.Unmanaged:
-				case ElementKind.NativeVarArg:
+				case SignatureKind.Default:
+				case SignatureKind.C:
+				case SignatureKind.StdCall:
+				case SignatureKind.ThisCall:
+				case SignatureKind.FastCall:
+				case SignatureKind.VarArg:
+				case SignatureKind.Unmanaged:
+				case SignatureKind.NativeVarArg:
 					return true;
 				default:
 					return false;
@@ -362,15 +362,15 @@ public partial class ValueAccessors
 		{
 			get
 			{
-				switch ((ElementKind)((uint)this.elementKind & 0x0FU))
+				switch ((SignatureKind)((uint)this.signatureKind & 0x0FU))
 				{
-				case ElementKind.C:
+				case SignatureKind.C:
 					return CallingConvention.Cdecl;
-				case ElementKind.StdCall:
+				case SignatureKind.StdCall:
 					return CallingConvention.StdCall;
-				case ElementKind.ThisCall:
+				case SignatureKind.ThisCall:
 					return CallingConvention.ThisCall;
-				case ElementKind.FastCall:
+				case SignatureKind.FastCall:
 					return CallingConvention.FastCall;
 				// The default calling convention and all non-native kinds map to Winapi.
 				default:
@@ -384,19 +384,19 @@ public partial class ValueAccessors
 			return this.parameterTypes;
 		}
 
-		private uint argumentCount;
+		private uint genericParameterCount;
 
 		private Type returnType;
 
 		private Type[] parameterTypes;
 
-		private ElementKind elementKind;
+		private SignatureKind signatureKind;
 
 		/// <summary>
 		/// The signature kinds of ECMA-335 II.23.2, held in the low nibble of a signature's first
 		/// byte.
 		/// </summary>
-		internal enum ElementKind
+		internal enum SignatureKind
 		{
 			Default = 0,
 			C = 1,
