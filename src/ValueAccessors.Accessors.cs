@@ -198,8 +198,8 @@ public partial class ValueAccessors
 		/// </summary>
 		public override UIntPtr AsUIntPtr()
 		{
-			long value = System.UIntPtr.Size == 4 ? (uint)longValue : longValue;
-			return new System.UIntPtr((ulong)value);
+			long value = UIntPtr.Size == 4 ? (uint)longValue : longValue;
+			return new UIntPtr((ulong)value);
 		}
 	}
 

@@ -54,8 +54,7 @@ public partial class ValueAccessors
 
 		public static unsafe object BoxPointer(void* value)
 		{
-			Type typeFromHandle = typeof(void*);
-			return Pointer.Box(value, typeFromHandle);
+			return Pointer.Box(value, typeof(void*));
 		}
 	}
 
@@ -188,10 +187,7 @@ public partial class ValueAccessors
 
 		public byte ReadByte()
 		{
-			byte[] array = this.data;
-			int num = this.offset;
-			this.offset = num + 1;
-			return array[num];
+			return this.data[this.offset++];
 		}
 
 		/// <summary>
@@ -297,7 +293,7 @@ public partial class ValueAccessors
 				uint count = reader.ReadCompressedUInt();
 				this.returnType = reader.ReadType(module);
 				this.parameterTypes = new Type[(int)count];
-				for (int i = 0; (long)i < (long)((ulong)count); i++)
+				for (int i = 0; i < count; i++)
 				{
 					this.parameterTypes[i] = reader.ReadType(module);
 				}
@@ -314,7 +310,7 @@ public partial class ValueAccessors
 			{
 				uint count = reader.ReadCompressedUInt();
 				this.parameterTypes = new Type[(int)count];
-				for (int i = 0; (long)i < (long)((ulong)count); i++)
+				for (int i = 0; i < count; i++)
 				{
 					this.parameterTypes[i] = reader.ReadType(module);
 				}
@@ -433,9 +429,9 @@ public partial class ValueAccessors
 		/// </summary>
 		public IntPtr Pin(object value)
 		{
-			GCHandle gchandle = GCHandle.Alloc(value, GCHandleType.Pinned);
-			this.handles.Add(gchandle);
-			return gchandle.AddrOfPinnedObject();
+			GCHandle handle = GCHandle.Alloc(value, GCHandleType.Pinned);
+			this.handles.Add(handle);
+			return handle.AddrOfPinnedObject();
 		}
 
 		private List<GCHandle> handles = new List<GCHandle>();
@@ -674,7 +670,7 @@ public partial class ValueAccessors
 
 		public override double AsDouble()
 		{
-			return (double)this.value;
+			return this.value;
 		}
 
 		public override uint AsUInt32()
@@ -694,7 +690,7 @@ public partial class ValueAccessors
 
 		public override long AsInt64()
 		{
-			return (long)this.value;
+			return this.value;
 		}
 
 		public override char AsChar()
@@ -737,8 +733,7 @@ public partial class ValueAccessors
 
 		public static StackValue BitwiseNot(StackValue operand)
 		{
-			int num = operand.AsInt32();
-			return new Int32Value(~num);
+			return new Int32Value(~operand.AsInt32());
 		}
 
 		public static StackValue Or(StackValue left, StackValue right)
@@ -829,7 +824,7 @@ public partial class ValueAccessors
 		/// </summary>
 		public override ulong AsUInt64()
 		{
-			return (ulong)((uint)this.value);
+			return (uint)this.value;
 		}
 	}
 }
