@@ -384,7 +384,7 @@ public partial class MethodBodyDecoder
     /// Reads put a full barrier after the inner read, and writes put one before the inner write.
     /// Type queries pass through with no barrier because they do not touch the stored value.
     /// </summary>
-    private sealed class LoadWrappedOp : NumericBase
+    private sealed class BarrierAccessor : NumericBase
     {
         private Element guarded;
 
@@ -516,7 +516,7 @@ public partial class MethodBodyDecoder
             return result;
         }
 
-        public LoadWrappedOp(Element value)
+        public BarrierAccessor(Element value)
         {
             guarded = value;
         }
