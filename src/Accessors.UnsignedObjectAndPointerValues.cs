@@ -42,9 +42,9 @@ public partial class Accessors
 		/// Convert.ToUInt32 throws OverflowException for negative or too large values and returns 0
 		/// for null.
 		/// </summary>
-		public override void SetRawValue(object obj)
+		public override void SetRawValue(object value)
 		{
-			this.uint32Value = Convert.ToUInt32(obj);
+			this.uint32Value = Convert.ToUInt32(value);
 		}
 
 		public UInt32Box(uint value)
@@ -62,9 +62,9 @@ public partial class Accessors
 			return (byte)this.uint64Value;
 		}
 
-		public override void SetRawValue(object obj)
+		public override void SetRawValue(object value)
 		{
-			this.uint64Value = Convert.ToUInt64(obj);
+			this.uint64Value = Convert.ToUInt64(value);
 		}
 
 		public override sbyte ToSByte()
@@ -122,7 +122,7 @@ public partial class Accessors
 		/// </summary>
 		public override Accessor ToSigned()
 		{
-			return new CompareOperation(this.ToInt64());
+			return new Int64Value(this.ToInt64());
 		}
 	}
 
@@ -174,9 +174,9 @@ public partial class Accessors
 			return new Int32Value(result);
 		}
 
-		public override void SetRawValue(object obj)
+		public override void SetRawValue(object value)
 		{
-			this.objectValue = obj;
+			this.objectValue = value;
 		}
 
 		public override object GetRawValue()
@@ -269,7 +269,7 @@ public partial class Accessors
 			{
 				return new Int32Value(address.ToInt32());
 			}
-			return new CompareOperation(address.ToInt64());
+			return new Int64Value(address.ToInt64());
 		}
 
 		/// <summary>
@@ -408,10 +408,10 @@ public partial class Accessors
 		/// innerBox is rebuilt from the new pointer so that every numeric conversion stays in step
 		/// with pointerObject. Set both fields together.
 		/// </summary>
-		public override void SetRawValue(object obj)
+		public override void SetRawValue(object value)
 		{
-			this.pointerObject = obj;
-			this.innerBox = MixedOperation.CreatePointerValue(obj);
+			this.pointerObject = value;
+			this.innerBox = MixedOperation.CreatePointerValue(value);
 		}
 
 		/// <summary>
@@ -574,9 +574,9 @@ public partial class Accessors
 			return new Int32Value(result);
 		}
 
-		public override object ChangeType(Type targetType, bool option)
+		public override object ChangeType(Type targetType, bool isUnsigned)
 		{
-			return this.innerBox.ChangeType(targetType, option);
+			return this.innerBox.ChangeType(targetType, isUnsigned);
 		}
 	}
 

@@ -122,7 +122,7 @@ public partial class Accessors
         }
     }
 
-    private sealed partial class CompareOperation : Accessor
+    private sealed partial class Int64Value : Accessor
     {
         /// <summary>
         /// Compare results are encoded as these flag codes, exactly one per result, and returned as
@@ -145,11 +145,11 @@ public partial class Accessors
             {
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();
-                return new CompareOperation((long)(leftValue % rightValue));
+                return new Int64Value((long)(leftValue % rightValue));
             }
             long signedLeft = left.ToInt64();
             long signedRight = right.ToInt64();
-            return new CompareOperation(signedLeft % signedRight);
+            return new Int64Value(signedLeft % signedRight);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ public partial class Accessors
 
         public static Operand ComplementInt64(Operand operand)
         {
-            return new CompareOperation(~operand.ToInt64());
+            return new Int64Value(~operand.ToInt64());
         }
 
         public override char ToChar()
@@ -210,7 +210,7 @@ public partial class Accessors
 
         public static Operand BitwiseAndInt64(Operand left, Operand right)
         {
-            return new CompareOperation(left.ToInt64() & right.ToInt64());
+            return new Int64Value(left.ToInt64() & right.ToInt64());
         }
 
         public static Operand AddInt64(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
@@ -220,12 +220,12 @@ public partial class Accessors
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();
                 ulong sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
-                return new CompareOperation((long)sum);
+                return new Int64Value((long)sum);
             }
             long signedLeft = left.ToInt64();
             long signedRight = right.ToInt64();
             long result = checkOverflow ? checked(signedLeft + signedRight) : signedLeft + signedRight;
-            return new CompareOperation(result);
+            return new Int64Value(result);
         }
 
         /// <summary>
@@ -244,17 +244,17 @@ public partial class Accessors
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();
                 ulong difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
-                return new CompareOperation((long)difference);
+                return new Int64Value((long)difference);
             }
             long signedLeft = left.ToInt64();
             long signedRight = right.ToInt64();
             long result = checkOverflow ? checked(signedLeft - signedRight) : signedLeft - signedRight;
-            return new CompareOperation(result);
+            return new Int64Value(result);
         }
 
         public static Operand BitwiseOrInt64(Operand left, Operand right)
         {
-            return new CompareOperation(left.ToInt64() | right.ToInt64());
+            return new Int64Value(left.ToInt64() | right.ToInt64());
         }
 
         public static Operand ShiftRightInt64(Operand value, Operand shift, bool isUnsigned)
@@ -266,9 +266,9 @@ public partial class Accessors
             {
                 // Unsigned mode shifts in zeros; signed mode copies the sign bit. For -8 >> 1 that
                 // gives 0x7FFFFFFFFFFFFFFC versus -4.
-                return new CompareOperation((long)(value.ToUInt64() >> count));
+                return new Int64Value((long)(value.ToUInt64() >> count));
             }
-            return new CompareOperation(value.ToInt64() >> count);
+            return new Int64Value(value.ToInt64() >> count);
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ public partial class Accessors
         /// </summary>
         public static Operand NegateInt64(Operand operand)
         {
-            return new CompareOperation(-operand.ToInt64());
+            return new Int64Value(-operand.ToInt64());
         }
 
         public override ushort ToUInt16()
@@ -296,13 +296,13 @@ public partial class Accessors
 
         public static Operand BitwiseXorInt64(Operand left, Operand right)
         {
-            return new CompareOperation(left.ToInt64() ^ right.ToInt64());
+            return new Int64Value(left.ToInt64() ^ right.ToInt64());
         }
 
         public static Operand ShiftLeftInt64(Operand value, Operand shift)
         {
             int count = shift.ToInt32() & 0x3F;
-            return new CompareOperation(value.ToInt64() << count);
+            return new Int64Value(value.ToInt64() << count);
         }
 
         public override System.TypeCode GetTypeCode()
@@ -327,7 +327,7 @@ public partial class Accessors
 
         public override Operand Copy()
         {
-            return new CompareOperation(int64Value);
+            return new Int64Value(int64Value);
         }
 
         public override bool ToBoolean()
@@ -342,12 +342,12 @@ public partial class Accessors
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();
                 ulong product = checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue;
-                return new CompareOperation((long)product);
+                return new Int64Value((long)product);
             }
             long signedLeft = left.ToInt64();
             long signedRight = right.ToInt64();
             long result = checkOverflow ? checked(signedLeft * signedRight) : signedLeft * signedRight;
-            return new CompareOperation(result);
+            return new Int64Value(result);
         }
 
         public override sbyte ToSByte()
@@ -403,11 +403,11 @@ public partial class Accessors
             {
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();
-                return new CompareOperation((long)(leftValue / rightValue));
+                return new Int64Value((long)(leftValue / rightValue));
             }
             long signedLeft = left.ToInt64();
             long signedRight = right.ToInt64();
-            return new CompareOperation(signedLeft / signedRight);
+            return new Int64Value(signedLeft / signedRight);
         }
 
         public override long ToInt64()
