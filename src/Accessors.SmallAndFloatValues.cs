@@ -52,10 +52,9 @@ public partial class Accessors
 
 		public override long ToInt64()
 		{
-			SingleValue _ = this;
 			// Unchecked float-to-integer conversion does not throw; NaN or an out-of-range value
 			// yields an unspecified result.
-			return (long)_.floatValue;
+			return (long)floatValue;
 		}
 
 		public override uint AsUInt32()
@@ -157,8 +156,7 @@ public partial class Accessors
 
 		public override int ToInt32()
 		{
-			SingleValue _ = this;
-			return (int)_.floatValue;
+			return (int)floatValue;
 		}
 	}
 
@@ -168,8 +166,7 @@ public partial class Accessors
 
 		public override short ToInt16()
 		{
-			DoubleValue _ = this;
-			return (short)_.doubleValue;
+			return (short)doubleValue;
 		}
 
 		/// <summary>
@@ -225,8 +222,7 @@ public partial class Accessors
 
 		public override ulong AsUInt64()
 		{
-			DoubleValue _ = this;
-			return (ulong)_.doubleValue;
+			return (ulong)doubleValue;
 		}
 
 		public static StackValue Negate(StackValue value)
@@ -241,8 +237,7 @@ public partial class Accessors
 
 		public override uint AsUInt32()
 		{
-			DoubleValue _ = this;
-			return (uint)_.doubleValue;
+			return (uint)doubleValue;
 		}
 
 		public override UIntPtr ToUIntPtr()
@@ -320,20 +315,17 @@ public partial class Accessors
 
 		public override ushort ToUInt16()
 		{
-			DoubleValue _ = this;
-			return (ushort)_.doubleValue;
+			return (ushort)doubleValue;
 		}
 
 		public override byte ToByte()
 		{
-			DoubleValue _ = this;
-			return (byte)_.doubleValue;
+			return (byte)doubleValue;
 		}
 
 		public override char ToChar()
 		{
-			DoubleValue _ = this;
-			return (char)(ushort)_.doubleValue;
+			return (char)(ushort)doubleValue;
 		}
 
 		public static StackValue Subtract(StackValue left, StackValue right, bool overflow, bool unsigned)
@@ -350,9 +342,7 @@ public partial class Accessors
 
 		public DoubleValue(double value)
 		{
-			DoubleValue _ = this;
-			double doubleValue_ = value;
-			_.doubleValue = doubleValue_;
+			this.doubleValue = value;
 		}
 	}
 
@@ -362,14 +352,12 @@ public partial class Accessors
 
 		public override object ToObject()
 		{
-			StringValue _ = this;
-			return _.text;
+			return text;
 		}
 
 		public override StackValue Copy()
 		{
-			StringValue _ = this;
-			return new StringValue(_.text);
+			return new StringValue(text);
 		}
 
 		public override TypeCode GetTypeCode()
@@ -402,9 +390,7 @@ public partial class Accessors
 
 		public StringValue(string value)
 		{
-			StringValue _ = this;
-			string text_ = value;
-			_.text = text_;
+			this.text = value;
 		}
 	}
 
@@ -414,9 +400,8 @@ public partial class Accessors
 
 		public override ushort ToUInt16()
 		{
-			short _ = shortValue;
 			// Reinterprets the bits: -1 becomes 65535.
-			return (ushort)_;
+			return (ushort)shortValue;
 		}
 
 		public override int ToInt32()
@@ -429,15 +414,12 @@ public partial class Accessors
 		/// </summary>
 		public override AccessorBase ToObjectValue()
 		{
-			Int16Value _ = this;
-			int num = _.ToInt32();
-			return new Int32Value(num);
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override object ToObject()
 		{
-			short _ = this.shortValue;
-			return _;
+			return this.shortValue;
 		}
 
 		public override uint AsUInt32()
@@ -470,16 +452,12 @@ public partial class Accessors
 
 		public override byte ToByte()
 		{
-			Int16Value _ = this;
-			short num = _.shortValue;
-			return (byte)num;
+			return (byte)shortValue;
 		}
 
 		public Int16Value(short value)
 		{
-			Int16Value _ = this;
-			short shortValue_ = value;
-			_.shortValue = shortValue_;
+			this.shortValue = value;
 		}
 	}
 
@@ -489,27 +467,22 @@ public partial class Accessors
 
 		public override object ToObject()
 		{
-			UInt16Value _ = this;
-			return _.ushortValue;
+			return ushortValue;
 		}
 
 		public override int ToInt32()
 		{
-			UInt16Value _ = this;
-			return _.ushortValue;
+			return ushortValue;
 		}
 
 		public override uint AsUInt32()
 		{
-			UInt16Value _ = this;
-			return _.ushortValue;
+			return ushortValue;
 		}
 
 		public override StackValue Copy()
 		{
-			UInt16Value _ = this;
-			ushort _2 = _.ushortValue;
-			return new UInt16Value(_2);
+			return new UInt16Value(ushortValue);
 		}
 
 		public override byte ToByte()
@@ -519,15 +492,13 @@ public partial class Accessors
 
 		public override sbyte ToSByte()
 		{
-			ushort num = ushortValue;
 			// Keeps only the low 8 bits: 200 becomes -56.
-			return (sbyte)num;
+			return (sbyte)ushortValue;
 		}
 
 		public override ushort ToUInt16()
 		{
-			UInt16Value _ = this;
-			return _.ushortValue;
+			return ushortValue;
 		}
 
 		public override void Assign(object value)
@@ -548,9 +519,7 @@ public partial class Accessors
 
 		public UInt16Value(ushort value)
 		{
-			UInt16Value _ = this;
-			ushort ushortValue_ = value;
-			_.ushortValue = ushortValue_;
+			this.ushortValue = value;
 		}
 	}
 
@@ -575,8 +544,7 @@ public partial class Accessors
 
 		public override int ToInt32()
 		{
-			bool flag = boolValue;
-			if (!flag)
+			if (!boolValue)
 			{
 				return 0;
 			}
@@ -586,9 +554,7 @@ public partial class Accessors
 
 		public override object ToObject()
 		{
-			BooleanValue _ = this;
-			bool _2 = _.boolValue;
-			return _2;
+			return boolValue;
 		}
 	}
 
@@ -603,14 +569,12 @@ public partial class Accessors
 
 		public override void Assign(object value)
 		{
-			char c = Convert.ToChar(value);
-			charValue = c;
+			charValue = Convert.ToChar(value);
 		}
 
 		public override object ToObject()
 		{
-			char _ = this.charValue;
-			return _;
+			return this.charValue;
 		}
 
 		public override int ToInt32()
@@ -620,30 +584,23 @@ public partial class Accessors
 
 		public override byte ToByte()
 		{
-			char num = charValue;
-			return (byte)num;
+			return (byte)charValue;
 		}
 
 		public override sbyte ToSByte()
 		{
-			CharValue _ = this;
-			char num = _.charValue;
 			// Keeps only the low 8 bits of the code unit.
-			return (sbyte)num;
+			return (sbyte)charValue;
 		}
 
 		public override uint AsUInt32()
 		{
-			CharValue _ = this;
-			char _2 = _.charValue;
-			return _2;
+			return charValue;
 		}
 
 		public override StackValue Copy()
 		{
-			CharValue _ = this;
-			char _2 = _.charValue;
-			return new CharValue(_2);
+			return new CharValue(charValue);
 		}
 
 		public override ushort ToUInt16()
@@ -653,16 +610,12 @@ public partial class Accessors
 
 		public override short ToInt16()
 		{
-			CharValue _ = this;
-			char _2 = _.charValue;
-			return (short)_2;
+			return (short)charValue;
 		}
 
 		public CharValue(char value)
 		{
-			CharValue _ = this;
-			char charValue_ = value;
-			_.charValue = charValue_;
+			this.charValue = value;
 		}
 	}
 
@@ -683,8 +636,7 @@ public partial class Accessors
 
 		public override uint AsUInt32()
 		{
-			ByteValue _ = this;
-			return _.byteValue;
+			return byteValue;
 		}
 	}
 }
