@@ -185,8 +185,7 @@ public partial class ConvertibleAdapters
 
 		public static IValue Negate(IValue operand)
 		{
-			double value = -operand.ToDouble();
-			return new DoubleValue(value);
+			return new DoubleValue(-operand.ToDouble());
 		}
 
 		public static IValue Divide(IValue left, IValue right, bool isUnsigned)
@@ -253,23 +252,23 @@ public partial class ConvertibleAdapters
 			double leftDouble = leftValue.ToDouble();
 			IValue rightValue = isUnsigned ? right.ToUnsignedValue() : right;
 			double rightDouble = rightValue.ToDouble();
-			int value;
+			int result;
 			// Any comparison with NaN is false, so a NaN operand on either side yields 4 rather
 			// than 8 or 32.
 			if (leftDouble == rightDouble)
 			{
 				// The results are 8 for equal, 32 for left greater and 4 otherwise.
-				value = 8;
+				result = CompareEqual;
 			}
 			else if (leftDouble > rightDouble)
 			{
-				value = 32;
+				result = CompareGreater;
 			}
 			else
 			{
-				value = 4;
+				result = CompareLess;
 			}
-			return new Int32Value(value);
+			return new Int32Value(result);
 		}
 
 		public override long ToInt64()
@@ -386,8 +385,7 @@ public partial class ConvertibleAdapters
 		/// </summary>
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt32();
-			return new Int32Value(value);
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override int ToInt32()
@@ -447,8 +445,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt32();
-			return new Int32Value(value);
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override Type GetValueType()
@@ -559,8 +556,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt32();
-			return new Int32Value(value);
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override byte ToByte()
@@ -660,8 +656,7 @@ public partial class ConvertibleAdapters
 
 		public override ValueBase ToTypedValue()
 		{
-			int value = this.ToInt32();
-			return new Int32Value(value);
+			return new Int32Value(this.ToInt32());
 		}
 	}
 

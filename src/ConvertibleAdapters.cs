@@ -99,8 +99,7 @@ public partial class ConvertibleAdapters
 		/// </summary>
 		public override unsafe void* ToPointer()
 		{
-			IntPtr intPtr = ToIntPtr();
-			return intPtr.ToPointer();
+			return ToIntPtr().ToPointer();
 		}
 
 		public static IValue Negate(IValue value)
