@@ -538,9 +538,9 @@ public partial class ILInterpreter
             return accessor.ToBoolean();
         }
 
-        public override object ConvertTo(Type targetType, bool flag)
+        public override object ConvertTo(Type targetType, bool is_unsigned)
         {
-            return accessor.ConvertTo(targetType, flag);
+            return accessor.ConvertTo(targetType, is_unsigned);
         }
 
         /// <summary>
