@@ -126,7 +126,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed class ConstantOperation : Accessor
+	private sealed class ObjectValue : Accessor
 	{
 		private object objectValue;
 
@@ -145,7 +145,7 @@ public partial class Accessors
 
 		public override Operand Copy()
 		{
-			return new ConstantOperation(this.objectValue);
+			return new ObjectValue(this.objectValue);
 		}
 
 		/// <summary>
@@ -184,13 +184,13 @@ public partial class Accessors
 			return this.objectValue;
 		}
 
-		public ConstantOperation(object value)
+		public ObjectValue(object value)
 		{
 			this.objectValue = value;
 		}
 	}
 
-	private sealed partial class MixedOperation : Accessor
+	private sealed partial class PointerValue : Accessor
 	{
 		private Type valueType;
 
@@ -210,7 +210,7 @@ public partial class Accessors
 
 		public override Operand Copy()
 		{
-			return new MixedOperation(this.pointerObject, this.valueType);
+			return new PointerValue(this.pointerObject, this.valueType);
 		}
 
 		public override ulong ToUInt64()
@@ -273,13 +273,13 @@ public partial class Accessors
 		}
 
 		/// <summary>
-		/// One operand must be a MixedOperation, or the cast throws InvalidCastException. Its type
+		/// One operand must be a PointerValue, or the cast throws InvalidCastException. Its type
 		/// code picks the 32- or 64-bit width, and its native type is given to the result, even
 		/// when the other operand is a plain integer.
 		/// </summary>
 		public unsafe static Operand AddPointers(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
 		{
-			MixedOperation pointerBox = (left as MixedOperation) ?? ((MixedOperation)right);
+			PointerValue pointerBox = (left as PointerValue) ?? ((PointerValue)right);
 			IntPtr address;
 			if (pointerBox.GetTypeCode() == TypeCode.UInt32)
 			{
@@ -352,7 +352,7 @@ public partial class Accessors
 				}
 				address = new IntPtr(sum);
 			}
-			return new MixedOperation(Pointer.Box(address.ToPointer(), pointerBox.GetNativeType()), pointerBox.GetNativeType());
+			return new PointerValue(Pointer.Box(address.ToPointer(), pointerBox.GetNativeType()), pointerBox.GetNativeType());
 		}
 
 		public override unsafe void* ToPointer()
@@ -411,7 +411,7 @@ public partial class Accessors
 		public override void SetRawValue(object value)
 		{
 			this.pointerObject = value;
-			this.innerBox = MixedOperation.CreatePointerValue(value);
+			this.innerBox = PointerValue.CreatePointerValue(value);
 		}
 
 		/// <summary>
@@ -420,7 +420,7 @@ public partial class Accessors
 		/// </summary>
 		public unsafe static Operand SubtractPointers(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
 		{
-			MixedOperation pointerBox = (left as MixedOperation) ?? ((MixedOperation)right);
+			PointerValue pointerBox = (left as PointerValue) ?? ((PointerValue)right);
 			IntPtr address;
 			if (pointerBox.GetTypeCode() == TypeCode.UInt32)
 			{
@@ -488,7 +488,7 @@ public partial class Accessors
 				}
 				address = new IntPtr(difference);
 			}
-			return new MixedOperation(Pointer.Box(address.ToPointer(), pointerBox.GetNativeType()), pointerBox.GetNativeType());
+			return new PointerValue(Pointer.Box(address.ToPointer(), pointerBox.GetNativeType()), pointerBox.GetNativeType());
 		}
 
 		/// <summary>
@@ -498,7 +498,7 @@ public partial class Accessors
 		/// </summary>
 		public static Operand ComparePointers(Operand left, Operand right, bool isUnsigned)
 		{
-			MixedOperation pointerBox = (left as MixedOperation) ?? ((MixedOperation)right);
+			PointerValue pointerBox = (left as PointerValue) ?? ((PointerValue)right);
 			int result;
 			if (pointerBox.GetTypeCode() == TypeCode.UInt32)
 			{

@@ -453,11 +453,11 @@ public partial class ILInterpreter
         }
     }
 
-    private sealed class ExceptionValue : TypedValue
+    private sealed class ObjectValue : TypedValue
     {
         private object value;
 
-        public ExceptionValue(object i)
+        public ObjectValue(object i)
         {
             value = i;
         }
@@ -469,7 +469,7 @@ public partial class ILInterpreter
 
         public override StackValue Clone()
         {
-            return new ExceptionValue(value);
+            return new ObjectValue(value);
         }
 
         public override void SetObject(object i)
